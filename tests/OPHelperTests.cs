@@ -47,5 +47,88 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("RO1", ro.Items.Single().Value);
             });
         }
+
+        [Fact]
+        public void O2_pick_lists_that_follow_the_equipment_type()
+        {
+            Site.Run(() =>
+            {
+                new LU_OP_VB_Service().Add(new LU_OP_VB { OP_VB_ID = "VB1", OP_VB_NM = "拉开", COMPANY_ID = "C01" });
+                new LU_OP_VB_Service().Add(new LU_OP_VB { OP_VB_ID = "VB2", OP_VB_NM = "合上", COMPANY_ID = "C01" });
+                new LK_EQ_TY_VB_Service().Add(new LK_EQ_TY_VB { TY_VB_TY_ID = "KG", TY_VB_VB_ID = "VB2" });
+                new LK_EQ_TY_ST_Service().Add(new LK_EQ_TY_ST { TY_ST_TY_ID = "KG", EQ_FR_ST = "1", EQ_TO_ST = "2" });
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_Equipment", GN_ST_ST_P = 1, GN_ST_DE = "运行", DELETEFLAG = 0 });
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_Equipment", GN_ST_ST_P = 2, GN_ST_DE = "检修", DELETEFLAG = 0 });
+
+                var helper = new OPHelper();
+                var vb = new RadComboBox();
+                helper.BindVB_TY_ID(vb, "KG", false, "C01");
+                Assert.Equal(new[] { "合上" }, Texts(vb));
+                var st = new RadComboBox();
+                helper.BindST_TY_ID(st, "KG", true, "C01", "PE_Equipment");
+                Assert.Equal(new[] { "(无)", "运行", "检修" }, Texts(st));
+                Assert.Equal("2", st.Items[2].Value);
+                helper.BindST_TY_ID(st, "NONE", false, "C01", "PE_Equipment");
+                Assert.Empty(st.Items);
+            });
+        }
+
+        [Fact]
+        public void O3_equipment_of_an_operation_type_and_of_a_map()
+        {
+            Site.Run(() =>
+            {
+                new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF1", COMPANY_ID = "C01" });
+                new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF2", COMPANY_ID = "C01" });
+                new LK_OP_TY_EQ_Service().Add(new LK_OP_TY_EQ { OP_TY_TY_ID = "T1", OP_TY_EQ_ID = "QF2" });
+                new LK_MA_EL_Service().Add(new LK_MA_EL { MA_EL_MA_ID = "M1", MA_EL_EQ_ID = "QF1" });
+                new LK_MA_EL_Service().Add(new LK_MA_EL { MA_EL_MA_ID = "M1", MA_EL_EQ_ID = "QF2" });
+
+                var helper = new OPHelper();
+                Assert.Equal(new[] { "QF2" }, helper.GetEL_ListByOP_TY("T1").Select(e => e.EQ_MA_NO_P));
+                Assert.Equal(new[] { "QF1", "QF2" }, helper.GetEL_ListByMAP_ID("M1").Select(e => e.EQ_MA_NO_P));
+                Assert.Empty(helper.GetEL_ListByMAP_ID("M2"));
+            });
+        }
+
+        private static string Steps(string ticket)
+        {
+            return string.Join(",", new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == ticket)
+                .OrderBy(o => o.CMD_ORDER).Select(o => o.OP_CMD_ID + o.CMD_ORDER));
+        }
+
+        [Fact]
+        public void O4_move_a_step_of_a_ticket_and_of_a_template()
+        {
+            Site.Run(() =>
+            {
+                foreach (string id in new[] { "A", "B", "C", "D", "E" })
+                {
+                    int order = "ABCDE".IndexOf(id) + 1;
+                    new LK_OP_CMD_Service().Add(new LK_OP_CMD { OP_CMD_ID = id, OP_OP_ID = "OP1", CMD_ORDER = order });
+                    new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = id, TP_OP_ID = "TP1", CMD_ORDER = order });
+                }
+                var helper = new OPHelper();
+                helper.UpdateOrderOnOperTicket("4", "B", "OP1");
+                Assert.Equal("A1,C2,D3,B4,E5", Steps("OP1"));
+                helper.UpdateOrderOnOperTicket("1", "D", "OP1");
+                Assert.Equal("D1,A2,C3,B4,E5", Steps("OP1"));
+
+                helper.UpdateOrderOnOP_Template("2", "D", "TP1");
+                Assert.Equal("A1,D2,B3,C4,E5", string.Join(",", new LK_TP_CMD_Service().GetList(o => o.TP_OP_ID == "TP1")
+                    .OrderBy(o => o.CMD_ORDER).Select(o => o.TP_CMD_ID + o.CMD_ORDER)));
+            });
+        }
+
+        [Fact]
+        public void O16_execution_state_label()
+        {
+            var helper = new OPHelper();
+            Assert.Equal("未执行", helper.GetExecutionState("0"));
+            Assert.Equal("已执行", helper.GetExecutionState("1"));
+            Assert.Equal("已跳过", helper.GetExecutionState("2"));
+            Assert.Equal("", helper.GetExecutionState("9"));
+            Assert.Equal("", helper.GetExecutionState(null));
+        }
     }
 }
