@@ -954,15 +954,15 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     return strReturn = (GetGlobalResourceObject("OperTicket.cs", "OT_NoNotExist") as string).FormatWith(strBillNo);
 
                 // ToString on a null nullable value gives "", so IsNullOrEmpty also catches
-                // missing ids and dates. All missing-field messages are joined into one string,
-                // and "" means complete.
+                // missing nullable ids and dates; string fields are tested as they are. All
+                // missing-field messages are joined into one string, and "" means complete.
                 if (string.IsNullOrEmpty(_op_op_tk_One.OP_ST_ID.ToString()))
                     strOP_OP_ZY = strOP_OP_ZY + GetGlobalResourceObject("OperTicket.cs", "OT_StEmpty") as string;
                 if (string.IsNullOrEmpty(_op_op_tk_One.OP_OP_NM))
                     strOP_OP_ZY = strOP_OP_ZY + GetGlobalResourceObject("OperTicket.cs", "OT_TaskEmpty") as string;
-                if (string.IsNullOrEmpty(_op_op_tk_One.OP_OP_TM.ToString()))
+                if (string.IsNullOrEmpty(_op_op_tk_One.OP_OP_TM))
                     strOP_OP_ZY = strOP_OP_ZY + GetGlobalResourceObject("OperTicket.cs", "OT_GroupEmpty") as string;
-                if (string.IsNullOrEmpty(_op_op_tk_One.OP_RA_ID.ToString()))
+                if (string.IsNullOrEmpty(_op_op_tk_One.OP_RA_ID))
                     strOP_OP_ZY = strOP_OP_ZY + GetGlobalResourceObject("OperTicket.cs", "OT_SubmitEmpty") as string;
                 if (string.IsNullOrEmpty(_op_op_tk_One.OP_VF_DT.ToString()))
                     strOP_OP_ZY = strOP_OP_ZY + GetGlobalResourceObject("OperTicket.cs", "OT_SDTEmpty") as string;
