@@ -1437,8 +1437,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 OP_OP_TK _op_op_tk_One = _OP_OP_TK_Service.GetOne(a => a.OP_OP_ID == strBillNo && a.COMPANY_ID == strCompanyID);
                 if (_op_op_tk_One == null)
                     return strReturn = (GetGlobalResourceObject("OperTicket.cs", "OT_NoNotExist") as string).FormatWith(strBillNo);
-                // This pairs with the limit of three checked in OP_ChangeOperator. A null count
-                // stays null after adding 1.
+                // This pairs with the limit of three checked in OP_ChangeOperator. A new ticket's
+                // count is 0.
                 _op_op_tk_One.OP_OP_CH = _op_op_tk_One.OP_OP_CH + 1;
                 _OP_OP_TK_Service.Update(_op_op_tk_One, true);
                 return strReturn;

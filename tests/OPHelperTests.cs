@@ -130,5 +130,119 @@ namespace BrateRex.Qx.OperTicket.Tests
             Assert.Equal("", helper.GetExecutionState("9"));
             Assert.Equal("", helper.GetExecutionState(null));
         }
+
+        [Fact]
+        public void O5_close_order_gaps()
+        {
+            Site.Run(() =>
+            {
+                Plant.Step("OP1", "A", 2, null, null, null);
+                Plant.Step("OP1", "B", 5, null, null, null);
+                new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T1", TP_OP_ID = "TP1", CMD_ORDER = 3 });
+                var helper = new OPHelper();
+                Assert.Equal("", helper.DeleteOrderOnOperTicket("OP1"));
+                Assert.Equal("A1,B2", Steps("OP1"));
+                Assert.Equal("", helper.DeleteOrderOnOP_Template("TP1"));
+                Assert.Equal(1, new LK_TP_CMD_Service().GetOne(o => o.TP_CMD_ID == "T1").CMD_ORDER);
+
+                Oracle.StandIn.OracleDatabase.Execute("DROP TABLE LK_TP_CMD");
+                Assert.StartsWith("重排操作票 TP1 的顺序号失败：", helper.DeleteOrderOnOP_Template("TP1"));
+            });
+        }
+
+        [Fact]
+        public void O7_prerequisite_steps_of_a_step()
+        {
+            Site.Run(() =>
+            {
+                new LK_ES_ES_Service().Add(new LK_ES_ES { EQ_MA_NO_P = "QF1", STATE_ID = 2, BS_GROUP = "1", EQ_MA_NO_P2 = "QS1", STATE_ID2 = 2, ES_OP_DE = "拉开QS1" });
+                new LK_ES_ES_Service().Add(new LK_ES_ES { EQ_MA_NO_P = "QF1", STATE_ID = 2, BS_GROUP = "2", EQ_MA_NO_P2 = "QS2", STATE_ID2 = 2, ES_OP_DE = "拉开QS2" });
+                var helper = new OPHelper();
+                Assert.Equal("★检修【QF1】，须先有以下操作步骤：【拉开QS1】\n", helper.CheckWithOpEquipmentAndStateID("OP1", "QF1", "2", "检修"));
+                Plant.Step("OP1", "A", 1, "QS1", "1", "1");
+                Assert.Equal("★检修【QF1】，须先有以下操作步骤：【拉开QS2】\n", helper.CheckWithOpEquipmentAndStateID("OP1", "QF1", "2", "检修"));
+                Plant.Step("OP1", "B", 2, "QS2", "1", "2");
+                Assert.Equal("", helper.CheckWithOpEquipmentAndStateID("OP1", "QF1", "2", "检修"));
+                Assert.Equal("", helper.CheckWithOpEquipmentAndStateID("OP1", "QF9", "2", "检修"));
+            });
+        }
+
+        [Fact]
+        public void O9_log_an_equipment_status_change()
+        {
+            Site.Run(() =>
+            {
+                var helper = new OPHelper();
+                var time = new System.DateTime(2026, 12, 1, 8, 30, 0);
+                Assert.Equal("", helper.AddRecordAboutEqStatue("PE_OperTicket", "QF1", time, 2, 1, "C01"));
+                Assert.Equal("", helper.AddRecordAboutEqStatue("PE_OperTicket", "QF1", time, 2, 1, "C01"));
+                PA_EQSTATUS logged = new PA_EQSTATUS_Service().GetList(o => o.EQUIPID == "QF1").Single();
+                Assert.Equal(time, logged.CHANGETIME);
+                Assert.Equal(2, logged.NEWSTATUS);
+                Assert.Equal("设备编码不能为空", helper.AddRecordAboutEqStatue("PE_OperTicket", "", time, 2, 1, "C01"));
+            });
+        }
+
+        [Fact]
+        public void O10_simulated_interlock_for_steps_typed_by_hand()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "X", STRVALUE = "1" });
+                Plant.Step("OP1", "A", 1, "QF1", "1", "1");
+                Plant.Step("OP1", "B", 2, "QS1", "1", "1");
+                var helper = new OPHelper();
+                helper.ManualInitData("C01", "OP1", "U001", "OP", "M1");
+                Assert.Equal(new[] { "QF1", "QS1" }, helper.GetListCM_EQ_MA("U001", "M1").Select(e => e.EQ_MA_NO_P));
+                Assert.Equal(2, helper.GetListLU_GN_ST("U001").Count);
+                Assert.Equal("X", helper.GetListT_OPTIONSCENTRAL("U001").Single().STROPTION);
+
+                Assert.Equal("设备【QS1】【1号刀闸】不在【检修】位置，不满足操作条件", helper.ManualLogicCheck("OP1", "QF1", "1", "2", "C01", "U001", "M1"));
+                Assert.Equal("1", helper.GetCurrentEQState("QS1", "C01", "U001", "M1"));
+                Assert.Equal("", helper.ManualLogicCheck("OP1", "QS1", "1", "2", "C01", "U001", "M1"));
+                Assert.Equal("2", helper.GetCurrentEQState("QS1", "C01", "U001", "M1"));
+                Assert.Equal("", helper.ManualLogicCheck("OP1", "QF1", "1", "2", "C01", "U001", "M1"));
+                Assert.Equal("2", helper.GetCurrentEQState("QF1", "C01", "U001", "M1"));
+                Assert.Equal(1, helper.ManuaSetEQState("QF1", "1", "U001", "M1", "C01"));
+                Assert.Equal("1", helper.GetCurrentEQState("QF1", "C01", "U001", "M1"));
+                Assert.Equal(2, helper.ManuaSetEQState("QF9", "1", "U001", "M1", "C01"));
+                Assert.Equal("设备【QS1】，设备类型【DZ】未设置该状态变化的操作指令", helper.ManualLogicCheck("OP1", "QS1", "2", "1", "C01", "U001", "M1"));
+            });
+        }
+
+        [Fact]
+        public void O12_start_states_against_the_live_equipment()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                var steps = new System.Collections.Generic.List<LK_OP_CMD>
+                {
+                    Plant.Step("OP1", "A", 1, "QS1", "1", "2"),
+                    Plant.Step("OP1", "B", 2, "QF1", "2", "1"),
+                    Plant.Step("OP1", "C", 3, "QF1", "1", "2"),
+                };
+                var helper = new OPHelper();
+                helper.ManualInitData("C01", "OP1", "U001", "OP", "M1");
+                Assert.Equal("1、设备【QF1】【1号开关】当前状态【运行】与操作票初始状态【检修】不一致", helper.CheckOP_CMD_State(steps, "U001"));
+                Assert.Equal("", helper.CheckOP_CMD_State(steps.Take(1).ToList(), "U001"));
+            });
+        }
+
+        [Fact]
+        public void O15_hazard_names_of_a_step()
+        {
+            Site.Run(() =>
+            {
+                new LU_CMD_HA_Service().Add(new LU_CMD_HA { CMD_HA_ID = "H1", CMD_HA_DE = "触电", COMPANYID = "C01" });
+                new LU_CMD_HA_Service().Add(new LU_CMD_HA { CMD_HA_ID = "H2", CMD_HA_DE = "电弧灼伤", COMPANYID = "C01" });
+                new LK_OCMD_HA_Service().Add(new LK_OCMD_HA { OCMD_CMD_ID = "A", OCMD_HA_ID = "H1" });
+                new LK_OCMD_HA_Service().Add(new LK_OCMD_HA { OCMD_CMD_ID = "A", OCMD_HA_ID = "H2" });
+                var helper = new OPHelper();
+                Assert.Equal("触电，电弧灼伤", helper.GetDangerous("A"));
+                Assert.Equal("", helper.GetDangerous("B"));
+            });
+        }
     }
 }
