@@ -22,5 +22,22 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("", wf.ShowNextNodeBySharedSys("PE_Stopsending", "OP_SH_SYS", "C01", null));
             });
         }
+
+        [Fact]
+        public void S3_assign_people()
+        {
+            Site.Run(() =>
+            {
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01" });
+                var wf = new StopsendingInfoWFMethods();
+                Assert.Equal("", wf.UpdateZZ("OP1", "C01", "U1"));
+                Assert.Equal("", wf.UpdateCMDUser("OP1", "C01", "U2"));
+                OP_OP_TK ticket = new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1");
+                Assert.Equal("U1|U2", ticket.OP_AU_ID + "|" + ticket.OP_FL_ID);
+                Assert.Equal("单据OP9不存在", wf.UpdateZZ("OP9", "C01", "U1"));
+                Assert.Equal("", wf.UpdateCMDUser("OP9", "C01", "U1"));
+                Assert.Equal("单据号不能为空", wf.UpdateZZ("", "C01", "U1"));
+            });
+        }
     }
 }
