@@ -786,10 +786,10 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                             {
                                 List<string> ZYList = Helper.getConfig_ST(LoginInfo.CompanyCode, "OP_Rec_YXID_ZY");
 
-                                // Here only a null list means "use the specialty as it is". An
-                                // empty list still goes through Contains, so every specialty then
-                                // maps to "Other".
-                                if (ZYList==null)
+                                // An empty whitelist means every specialty is used as it is.
+                                // Otherwise a specialty not in the list shares the single
+                                // "Other" counter.
+                                if (ZYList.Count()==0)
                                 {
                                     strPrex = strPrex + "_" + strZY;
                                 }
@@ -1107,7 +1107,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                             int intTempHomingSt = int.Parse(strTempHomingSt);
                             if (intEQ_MA_EL_ST != intTempHomingSt)
                             {
-                                strResult = strResult + (GetGlobalResourceObject("OperTicket.cs", "OT_temporary") as string) + item.EQ_MA_NO_P + "】【" + item.EQ_MA_DE + (GetGlobalResourceObject("OperTicket.cs", "OT_NotHoming") as string) + "/r/n";
+                                strResult = strResult + (GetGlobalResourceObject("OperTicket.cs", "OT_temporary") as string) + item.EQ_MA_NO_P + "】【" + item.EQ_MA_DE + (GetGlobalResourceObject("OperTicket.cs", "OT_NotHoming") as string) + "\r\n";
                             }
                         }
                     }
@@ -2213,6 +2213,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         // A new linked record draws its own number from the Q_Root_OP_PE_LI
                         // counter for this company.
                         _SA_PE_LI_Model.SD_ID = s_auto.GetRecNewID("Q_Root_OP_PE_LI", strCompanyID);
+                        _SA_PE_LI_Model.SD_NO = _OPone.OP_OP_ID;
                         _SA_PE_LI_Model.SD_GZNO = _OPone.OP_OP_YX_ID;
                         if (!string.IsNullOrEmpty(strNextNodeId))
                         {

@@ -244,5 +244,54 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("", helper.GetDangerous("B"));
             });
         }
+
+        [Fact]
+        public void O6_add_a_step_to_a_ticket()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                string source = new System.Web.UI.Page().Server.MapPath("/VisualProjectAsset/PE_TPOperTicket/");
+                System.IO.Directory.CreateDirectory(source);
+                System.IO.File.WriteAllText(source + "qs1.png", "image");
+                var helper = new OPHelper();
+                string first = null, second = null, refused = null;
+                Assert.Equal("", helper.AddCommandToOperTicket(ref first, "OP1", "C01", "QS1", "VB1", "1", "2", "检修", "拉开QS1", null, 0));
+                Assert.Equal("", helper.AddCommandToOperTicket(ref second, "OP1", "C01", "QF1", "VB1", "1", "2", "检修", "断开QF1", "1", 0, 1, strCMDImg: "qs1.png"));
+                Assert.NotEqual(first, second);
+                Assert.Equal(first + "1," + second + "2", Steps("OP1"));
+                LK_OP_CMD step = new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == second);
+                Assert.StartsWith("OP1/OP1_" + second + "_", step.OP_CMD_IMG);
+                Assert.True(System.IO.File.Exists(new System.Web.UI.Page().Server.MapPath("/VisualProjectAsset/PE_OperTicket/" + step.OP_CMD_IMG)));
+                Assert.Null(new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == first).OP_CMD_IMG);
+
+                new LK_ES_ES_Service().Add(new LK_ES_ES { EQ_MA_NO_P = "QF2", STATE_ID = 2, BS_GROUP = "1", EQ_MA_NO_P2 = "QS2", STATE_ID2 = 2, ES_OP_DE = "拉开QS2" });
+                Assert.Equal("★检修【QF2】，须先有以下操作步骤：【拉开QS2】\n", helper.AddCommandToOperTicket(ref refused, "OP1", "C01", "QF2", "VB1", "1", "2", "检修", "断开QF2", null, 0));
+                Assert.Equal(2, new LK_OP_CMD_Service().GetCount(o => o.OP_OP_ID == "OP1"));
+            });
+        }
+
+        [Fact]
+        public void O8_edit_a_step()
+        {
+            Site.Run(() =>
+            {
+                Plant.Step("OP1", "A", 1, "QF1", "1", "2");
+                Plant.Step("OP1", "B", 2, "QS1", "1", "2");
+                var options = new T_OPTIONSCENTRAL_Service();
+                options.Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "OP_UpDateCMD", STRVALUE = "1" });
+                var helper = new OPHelper();
+                Assert.Equal("操作步骤的指令内容不能修改", helper.UpdateCommandToOperTicket("OP1", "A", "VB1", "1", "2", "检修", "新内容", null));
+                Assert.Equal("A", new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == "A").OP_CMD_DE);
+                Assert.Equal("", helper.UpdateCommandToOperTicket("OP1", "A", "VB2", "1", "2", "检修", "A", "2", 0, "备注"));
+                LK_OP_CMD step = new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == "A");
+                Assert.Equal("VB2|备注", step.CMD_VB_ID + "|" + step.OP_CMD_RE);
+                Assert.Equal("B1,A2", Steps("OP1"));
+
+                options.Update(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "OP_UpDateCMD", STRVALUE = "0" });
+                Assert.Equal("", helper.UpdateCommandToOperTicket("OP1", "A", "VB2", "1", "2", "检修", "新内容", null));
+                Assert.Equal("新内容", new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == "A").OP_CMD_DE);
+            });
+        }
     }
 }

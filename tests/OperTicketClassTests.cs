@@ -2,7 +2,10 @@ using BrateRex.Qx.JSA.Domain;
 using BrateRex.Qx.JSA.Service;
 using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Module.Common.Service;
+using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.OperTicket.HelperInfo;
+using BrateRex.Qx.OperTicket.Service;
+using System.Linq;
 using Xunit;
 
 namespace BrateRex.Qx.OperTicket.Tests
@@ -46,6 +49,125 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("运行", helper.GetOP_EQ_ST_One("1", "C01", "PE_Equipment").GN_ST_DE);
                 Assert.Null(helper.GetOP_EQ_ST_One("2", "C01", "PE_Equipment"));
                 Assert.Null(helper.GetOP_EQ_ST_One("", "C01", "PE_Equipment").GN_ST_DE);
+            });
+        }
+
+        [Fact]
+        public void C1_archive_a_ticket_to_history()
+        {
+            Site.Run(() =>
+            {
+                new LU_SA_ZY_Service().Add(new LU_SA_ZY { LU_CODE = "DQ", LU_DESC = "电气", COMPANYID = "C01" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "任务", OP_OP_ZY = "DQ", OP_ST_ID = 5 });
+                Plant.Step("OP1", "A", 1, "QF1", "1", "2");
+                new LK_OCMD_HA_Service().Add(new LK_OCMD_HA { OCMD_CMD_ID = "A", OCMD_HA_ID = "H1" });
+                new LK_OP_SE_Service().Add(new LK_OP_SE { OP_SE_RE_ID = "S1", OP_SE_OP_ID = "OP1", OP_SE_SE_DE = "备注" });
+                new LK_OP_TE_Service().Add(new LK_OP_TE { OP_TE_RE_ID = "T1", OP_TE_OP_ID = "OP1", OP_TE_SE_DE = "提示" });
+                new LK_OP_HA_Service().Add(new LK_OP_HA { OP_HA_RE_ID = "HA1", OP_HA_OP_ID = "OP1", OP_HA_HA_DE = "触电" });
+                var helper = new OperTicketClass();
+                Assert.Equal("操作票当前状态不允许转为历史票", helper.OP_ChangeToHistory("OP1", new System.Collections.Generic.List<string> { "6" }));
+                Assert.Equal("未能查询到编号为OP9的操作票！", helper.OP_ChangeToHistory("OP9", new System.Collections.Generic.List<string> { "5" }));
+                Assert.Equal("", helper.HA_ChangeToHistory("OP1", "C01"));
+                Assert.Equal("", helper.OP_ChangeToHistory("OP1", new System.Collections.Generic.List<string> { "5" }));
+
+                Assert.Null(new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1"));
+                OP_HI_TK history = new OP_HI_TK_Service().GetOne(o => o.HI_OP_ID == "OP1");
+                Assert.Equal("任务|电气|5", history.HI_OP_NM + "|" + history.HI_OP_ZY_DE + "|" + history.HI_ST_ID);
+                Assert.Equal("A", new LK_HI_CMD_Service().GetList(o => o.HI_OP_ID == "OP1").Single().HI_CMD_ID);
+                Assert.Equal("H1", new LK_HCMD_HA_Service().GetList(o => o.HCMD_CMD_ID == "A").Single().HCMD_HA_ID);
+                Assert.Equal("备注", new LK_OP_HI_SE_Service().GetList(o => o.HI_SE_OP_ID == "OP1").Single().HI_SE_SE_DE);
+                Assert.Equal("提示", new LK_OP_HI_TE_Service().GetList(o => o.HI_TE_OP_ID == "OP1").Single().HI_TE_SE_DE);
+                Assert.Equal("触电", new LK_OP_HI_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
+                Assert.Equal(0, new LK_OP_CMD_Service().GetCount(o => true) + new LK_OCMD_HA_Service().GetCount(o => true)
+                    + new LK_OP_SE_Service().GetCount(o => true) + new LK_OP_TE_Service().GetCount(o => true) + new LK_OP_HA_Service().GetCount(o => true));
+            });
+        }
+
+        [Fact]
+        public void C4_overwrite_a_JSA_from_another()
+        {
+            Site.Run(() =>
+            {
+                new RA_RA_RA_Service().Add(new RA_RA_RA { RA_RA_NO_P = "RA1", COMPANY_ID = "C01", RA_RA_DE = "源分析", RA_RA_FX_DJ = "高" });
+                new RA_RA_RA_Service().Add(new RA_RA_RA { RA_RA_NO_P = "RA2", COMPANY_ID = "C01", RA_RA_DE = "旧分析" });
+                new LK_RA_EQ_Service().Add(new LK_RA_EQ { RA_EQ_RA_ID = "RA1", RA_EQ_EQ_ID = "QF1" });
+                new LK_RA_EQ_Service().Add(new LK_RA_EQ { RA_EQ_RA_ID = "RA2", RA_EQ_EQ_ID = "QF9" });
+                new LK_RA_ST_Service().Add(new LK_RA_ST { RA_RA_NO = "RA1", WK_ST_NO = 1, WK_ST_DE = "停电" });
+                new LK_RA_ST_Service().Add(new LK_RA_ST { RA_RA_NO = "RA2", WK_ST_NO = 1, WK_ST_DE = "旧步骤" });
+                new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA1", RA_ST_NO = "1", RA_HA_NO = "H1", RA_HA_HA_NO = "G1", RA_HA_DE = "触电" });
+                new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA2", RA_ST_NO = "1", RA_HA_NO = "H0", RA_HA_HA_NO = "G0", RA_HA_DE = "旧危害" });
+                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G1", RA_HA_CT_NO = "C1", RA_HA_CT_DE = "验电" });
+                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G0", RA_HA_CT_NO = "C0", RA_HA_CT_DE = "旧措施" });
+
+                Assert.Equal("", new OperTicketClass().UpdateRANewRiskAssess("RA1", "C01", "RA2"));
+                RA_RA_RA target = new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == "RA2");
+                Assert.Equal("源分析|高|U001", target.RA_RA_DE + "|" + target.RA_RA_FX_DJ + "|" + target.RA_RA_CR_ID);
+                Assert.Equal("QF1", new LK_RA_EQ_Service().GetList(o => o.RA_EQ_RA_ID == "RA2").Single().RA_EQ_EQ_ID);
+                Assert.Equal("停电", new LK_RA_ST_Service().GetList(o => o.RA_RA_NO == "RA2").Single().WK_ST_DE);
+                LK_RA_HA hazard = new LK_RA_HA_Service().GetList(o => o.RA_RA_NO == "RA2").Single();
+                Assert.Equal("触电", hazard.RA_HA_DE);
+                Assert.NotEqual("G1", hazard.RA_HA_HA_NO);
+                Assert.Equal("验电", new LK_RA_CT_Service().GetList(o => o.RA_HA_HA_NO == hazard.RA_HA_HA_NO).Single().RA_HA_CT_DE);
+                Assert.Null(new LK_RA_CT_Service().GetOne(o => o.RA_HA_HA_NO == "G0"));
+                Assert.Equal(1, new LK_RA_HA_Service().GetCount(o => o.RA_RA_NO == "RA1"));
+            });
+        }
+
+        [Fact]
+        public void C6_load_a_history_ticket_into_a_ticket()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                new OP_HI_TK_Service().Add(new OP_HI_TK { HI_OP_ID = "HI1", HI_OP_NM = "历史任务", HI_MAP_ID = "M1", COMPANY_ID = "C01" });
+                new LK_HI_CMD_Service().Add(new LK_HI_CMD { HI_OP_ID = "HI1", HI_CMD_ID = "H-B", HI_CMD_DE = "断开QF1", EQ_MA_NO_P = "QF1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 2, OP_CMD_IS = 1 });
+                new LK_HI_CMD_Service().Add(new LK_HI_CMD { HI_OP_ID = "HI1", HI_CMD_ID = "H-A", HI_CMD_DE = "拉开QS1", EQ_MA_NO_P = "QS1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 1, OP_CMD_IS = 1 });
+                new LK_HCMD_HA_Service().Add(new LK_HCMD_HA { HCMD_CMD_ID = "H-B", HCMD_HA_ID = "HZ1" });
+                new LK_OP_HI_SE_Service().Add(new LK_OP_HI_SE { HI_SE_RE_ID = "S1", HI_SE_OP_ID = "HI1", HI_SE_SE_DE = "历史备注" });
+                new LK_OP_HI_TE_Service().Add(new LK_OP_HI_TE { HI_TE_RE_ID = "T1", HI_TE_OP_ID = "HI1", HI_TE_SE_DE = "历史提示" });
+                new LK_OP_HI_HA_Service().Add(new LK_OP_HI_HA { OP_HA_RE_ID = "A1", OP_HA_OP_ID = "HI1", OP_HA_HA_DE = "历史危险点" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01" });
+                Plant.Step("OP1", "OLD", 1, "QF1", "2", "1");
+                new LK_OP_SE_Service().Add(new LK_OP_SE { OP_SE_RE_ID = "S0", OP_SE_OP_ID = "OP1", OP_SE_SE_DE = "旧备注" });
+
+                var helper = new OperTicketClass();
+                Assert.Equal("", helper.CopyFromHistory("HI1", "OP1", "C01", "PE_Equipment"));
+                Assert.Equal("", helper.HA_DeleteThenCopyFromHistory("OP1", "HI1", "C01"));
+                Assert.Equal("历史任务|M1", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1").OP_OP_NM + "|" + new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1").OP_MAP_ID);
+                var steps = new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == "OP1").OrderBy(o => o.CMD_ORDER).ToList();
+                Assert.Equal("拉开QS1|断开QF1", string.Join("|", steps.Select(o => o.OP_CMD_DE)));
+                Assert.Equal("HZ1", new LK_OCMD_HA_Service().GetList(o => o.OCMD_CMD_ID == steps[1].OP_CMD_ID).Single().OCMD_HA_ID);
+                Assert.Equal("历史备注", new LK_OP_SE_Service().GetList(o => o.OP_SE_OP_ID == "OP1").Single().OP_SE_SE_DE);
+                Assert.Equal("历史提示", new LK_OP_TE_Service().GetList(o => o.OP_TE_OP_ID == "OP1").Single().OP_TE_SE_DE);
+                Assert.Equal("历史危险点", new LK_OP_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
+                Assert.Equal("未获取到模板、历史票或源操作票的编号", helper.CopyFromHistory("", "OP1", "C01", "PE_Equipment"));
+            });
+        }
+
+        [Fact]
+        public void C7_load_another_live_ticket_into_a_ticket()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "SRC", COMPANY_ID = "C01", OP_OP_NM = "源任务", OP_RA_NO_P = "RA1" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_RA_NO_P = "RA2" });
+                new RA_RA_RA_Service().Add(new RA_RA_RA { RA_RA_NO_P = "RA1", COMPANY_ID = "C01", RA_RA_DE = "源分析" });
+                new RA_RA_RA_Service().Add(new RA_RA_RA { RA_RA_NO_P = "RA2", COMPANY_ID = "C01" });
+                Plant.Step("SRC", "S-A", 1, "QS1", "1", "2");
+                new LK_OCMD_HA_Service().Add(new LK_OCMD_HA { OCMD_CMD_ID = "S-A", OCMD_HA_ID = "HZ1" });
+                new LK_OP_SE_Service().Add(new LK_OP_SE { OP_SE_RE_ID = "S1", OP_SE_OP_ID = "SRC", OP_SE_SE_DE = "源备注" });
+                Plant.Step("OP1", "OLD", 1, "QF1", "2", "1");
+
+                Assert.Equal("", new OperTicketClass().CopyFromHistory2("SRC", "OP1", "C01", "PE_Equipment"));
+                LK_OP_CMD copy = new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == "OP1").Single();
+                Assert.Equal("S-A|QS1", copy.OP_CMD_DE + "|" + copy.EQ_MA_NO_P);
+                Assert.NotEqual("S-A", copy.OP_CMD_ID);
+                Assert.Equal("HZ1", new LK_OCMD_HA_Service().GetList(o => o.OCMD_CMD_ID == copy.OP_CMD_ID).Single().OCMD_HA_ID);
+                Assert.Equal(1, new LK_OCMD_HA_Service().GetCount(o => o.OCMD_CMD_ID == "S-A"));
+                Assert.Equal("源备注", new LK_OP_SE_Service().GetList(o => o.OP_SE_OP_ID == "OP1").Single().OP_SE_SE_DE);
+                Assert.Equal("源任务", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1").OP_OP_NM);
+                Assert.Equal("源分析", new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == "RA2").RA_RA_DE);
             });
         }
     }
