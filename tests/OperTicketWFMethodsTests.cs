@@ -1,6 +1,13 @@
 using System;
 using BrateRex.Qx.JSA.Domain;
 using BrateRex.Qx.JSA.Service;
+using BrateRex.Qx.IsoCert.Domain;
+using BrateRex.Qx.IsoCert.Service;
+using BrateRex.Qx.Module.Common.Domain;
+using BrateRex.Qx.Module.Common.Service;
+using BrateRex.Qx.Permit.Domain;
+using BrateRex.Qx.Permit.Serivce;
+using System.Linq;
 using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.OperTicket.HelperInfo;
 using BrateRex.Qx.OperTicket.Service;
@@ -131,6 +138,113 @@ namespace BrateRex.Qx.OperTicket.Tests
                 ticket.OP_DL_ID = 1;
                 new OP_OP_TK_Service().Update(ticket);
                 Assert.Equal("操作票已手机端下载，必须上传后才可变更负责人！", wf.OP_OperatorStatus("OP1", "C01"));
+            });
+        }
+
+        private static void Option(string name, string value)
+        {
+            new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = name, STRVALUE = value });
+        }
+
+        [Fact]
+        public void W1_equipment_to_its_target_states_when_a_ticket_ends()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                Plant.Step("OP1", "A", 1, "QS1", "1", "2");
+                Plant.Step("OP1", "B", 2, "QF1", "1", "1");
+                new OperTicketWFMethods().UpdateEquipmentStWhenEnd("OP1", "C01");
+                Assert.Equal(2, new CM_EQ_MA_Service().GetOne("QS1", "C01").EQ_MA_EL_ST);
+                Assert.Equal(1, new CM_EQ_MA_Service().GetOne("QF1", "C01").EQ_MA_EL_ST);
+                PA_EQSTATUS logged = new PA_EQSTATUS_Service().GetList(o => true).Single();
+                Assert.Equal("QS1|1|2", logged.EQUIPID + "|" + logged.OLDSTATUS + "|" + logged.NEWSTATUS);
+            });
+        }
+
+        [Fact]
+        public void W4_running_numbers()
+        {
+            Site.Run(() =>
+            {
+                var tickets = new OP_OP_TK_Service();
+                foreach (string id in new[] { "OP1", "OP2" })
+                    tickets.Add(new OP_OP_TK { OP_OP_ID = id, COMPANY_ID = "C01", OP_OP_NM = "任务", OP_TY_ID = "R", OP_RO_ID = "RO1", OP_OP_ZY = "DQ", OP_OP_JZ = "2", OP_OP_XK = "L3" });
+                tickets.Add(new OP_OP_TK { OP_OP_ID = "OP3", COMPANY_ID = "C01", OP_OP_NM = "任务" });
+                var wf = new OperTicketWFMethods();
+                System.Func<string, string> number = id => new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == id).OP_OP_YX_ID;
+
+                Assert.Equal("", wf.Check_AfterRaised("PE_OperTicket", "OP1"));
+                Assert.Equal("", wf.Check_AfterRaised("PE_OperTicket", "OP2"));
+                Assert.Equal("OP_OP_TK_RO1_DQ-000001", number("OP1"));
+                Assert.Equal("OP_OP_TK_RO1_DQ-000002", number("OP2"));
+                Assert.Equal("专业或岗位为空", wf.Check_AfterRaised("PE_OperTicket", "OP3"));
+
+                Assert.Equal("", wf.OP_CreateOPNB("OP1"));
+                Assert.Equal("OP_OP_TK_2_L3_R_DQ-000001", number("OP1"));
+                Assert.Equal("机组为空", wf.OP_CreateOPNB("OP3"));
+
+                Assert.Equal("", wf.OP_CreateOPZY("OP1"));
+                Assert.Equal("OP_OP_TK_DQ-000001", number("OP1"));
+                Option("OP_Rec_YXID_ZY", "RG");
+                Assert.Equal("", wf.OP_CreateOPZY("OP2"));
+                Assert.Equal("OP_OP_TK_Other-000001", number("OP2"));
+
+                Assert.Equal("", wf.OP_CreateZYandJZ("OP1"));
+                Assert.Equal("OP_OP_TK_DQ_2-000001", number("OP1"));
+
+                Assert.Equal("", wf.OP_CreatByXKonCode("OP1"));
+                Assert.Equal("L3-OP_OP_TK_ZHY" + System.DateTime.Now.Day.ToString("00") + "-000001", number("OP1"));
+                Assert.Equal("负荷号为空", wf.OP_CreatByXKonCode("OP3"));
+
+                Assert.Equal("", wf.CreateOperTicketNoByJZType("OP2", "C01"));
+                Assert.Equal("OP_OP_TK_Other-000001", number("OP2"));
+                OP_OP_TK second = tickets.GetOne(o => o.OP_OP_ID == "OP2");
+                second.OP_OP_YX_ID = null;
+                tickets.Update(second);
+                Assert.Equal("", wf.CreateOperTicketNoByJZType("OP2", "C01"));
+                Assert.Equal("R2-2", number("OP2"));
+            });
+        }
+
+        [Fact]
+        public void W8_equipment_and_isolation_checks()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                Option("Reign", "1");
+                Plant.Step("OP1", "A", 1, "QS1", "1", "2");
+                LK_OP_CMD step = Plant.Step("OP1", "B", 2, "QF1", "1", "2");
+                var wf = new OperTicketWFMethods();
+                Assert.Equal("", wf.OP_Check_EQReign("OP1", "C01"));
+                step.HA_EQ_ID = "QF1";
+                new LK_OP_CMD_Service().Update(step);
+                CM_EQ_MA breaker = new CM_EQ_MA_Service().GetOne("QF1", "C01");
+                breaker.EQ_MA_EL_ST = 2;
+                new CM_EQ_MA_Service().Update(breaker);
+                Assert.Equal("设备【QF1】【1号开关】不在复位状态\r\n", wf.OP_Check_EQReign("OP1", "C01"));
+
+                new SA_SA_IC_Service().Add(new SA_SA_IC { SA_IC_NO_P = "IC1", COMPANY_ID = "C01", SA_IC_ST = 3 });
+                new LK_IC_IS_Service("C01").Add(new LK_IC_IS { IC_IS_IC_NO = "IC1", IC_IS_PO_NO = "QS1", IC_FR_ST = "1", IC_IS_ST = "1" });
+                Assert.Equal("", wf.OP_Before_Download("OP1", "C01"));
+                Option("OP_Phone_ICST2", "3");
+                Assert.Equal("指令A,“A”,目标状态：检修，隔离点IC1，原始状态：运行，不一致；", wf.OP_Before_Download("OP1", "C01"));
+            });
+        }
+
+        [Fact]
+        public void W13_linked_permit_book_record()
+        {
+            Site.Run(() =>
+            {
+                new C_USER_Service().Add(new C_USER { US_CODE = "U1", US_NAME = "李四", US_COMPANY = "C01" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "任务", OP_DO_ID = "U1" });
+                var wf = new OperTicketWFMethods();
+                Assert.Equal("", wf.Add_OperTicketBook("OP1", "3", "C01"));
+                Assert.Equal("", wf.Add_OperTicketBook("OP1", "4", "C01"));
+                SA_PE_LI book = new SA_PE_LI_Service().GetList(o => true).Single();
+                Assert.Equal("OP1|4|任务|李四", book.SD_NO + "|" + book.SD_STATUS + "|" + book.SD_TITLE + "|" + book.SD_GZFZ_USER);
             });
         }
     }

@@ -1,6 +1,8 @@
 using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.OperTicket.HelperInfo;
 using BrateRex.Qx.OperTicket.Service;
+using BrateRex.Qx.Module.Common.Domain;
+using BrateRex.Qx.Module.Common.Service;
 using Xunit;
 
 namespace BrateRex.Qx.OperTicket.Tests
@@ -37,6 +39,43 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("单据OP9不存在", wf.UpdateZZ("OP9", "C01", "U1"));
                 Assert.Equal("", wf.UpdateCMDUser("OP9", "C01", "U1"));
                 Assert.Equal("单据号不能为空", wf.UpdateZZ("", "C01", "U1"));
+            });
+        }
+
+        [Fact]
+        public void S1_gate_checks()
+        {
+            Site.Run(() =>
+            {
+                var wf = new StopsendingInfoWFMethods();
+                Assert.Equal("操作票开工号为空，不能提交", wf.STCheckOP_OH_IS(new OP_OP_TK { OP_OH_IS = 2 }));
+                Assert.Equal("", wf.STCheckOP_OH_IS(new OP_OP_TK { OP_OH_IS = 1 }));
+
+                new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "OP_EndStatu", STRVALUE = "8,9" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "ST1", COMPANY_ID = "C01", OP_LK_ID = "OP1" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_ST_ID = 5 });
+                Assert.Equal("关联的操作票OP1尚未结束", wf.OPStatueToApp("ST1", "C01"));
+                OP_OP_TK linked = new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1");
+                linked.OP_ST_ID = 9;
+                new OP_OP_TK_Service().Update(linked);
+                Assert.Equal("", wf.OPStatueToApp("ST1", "C01"));
+                Assert.Equal("单据号不能为空", wf.OPStatueToApp("", "C01"));
+            });
+        }
+
+        [Fact]
+        public void S2_approval_time_and_running_number()
+        {
+            Site.Run(() =>
+            {
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "ST1", COMPANY_ID = "C01" });
+                var wf = new StopsendingInfoWFMethods();
+                Assert.Equal("", wf.STUpdateVT_DT(new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "ST1")));
+                Assert.NotNull(new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "ST1").OP_VT_DT);
+                Assert.Equal("", wf.UpdateYXId("ST1", "C01"));
+                Assert.Equal("STOP-000001", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "ST1").OP_OP_YX_ID);
+                Assert.Equal("", wf.UpdateYXId("ST1", "C01"));
+                Assert.Equal("STOP-000002", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "ST1").OP_OP_YX_ID);
             });
         }
     }
