@@ -2472,7 +2472,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         {
                             strOPNM = Isotkentity.IS_PO_DE + strOPNM;
                         }
-                        OP_OP_TK_new.OP_OP_NM = OP_TP_TK_New.TP_OP_NM;
+                        OP_OP_TK_new.OP_OP_NM = strOPNM;
                         OP_OP_TK_new.OP_MAP_ID = strMAP_ID;
                         OP_OP_TK_new.OP_OP_ZY = OP_TP_TK_New.TP_OP_ZY;
                         OP_OP_TK_new.OP_OH_IS = OP_TP_TK_New.OP_OH_IS;

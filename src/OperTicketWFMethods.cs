@@ -230,7 +230,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 // Tickets whose type equals the company's configured supplementary type take route
                 // "1", and all others take "0". A null OP_TY_ID gives "" here and never matches a
                 // non-empty configured value.
-                if (_OP_OP_TK.OP_TY_ID.ToString() == strTSTypeId)
+                if (_OP_OP_TK.OP_TY_ID + "" == strTSTypeId)
                 {
                     next_node_id = "1";
                 }

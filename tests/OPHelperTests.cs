@@ -145,8 +145,15 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("", helper.DeleteOrderOnOP_Template("TP1"));
                 Assert.Equal(1, new LK_TP_CMD_Service().GetOne(o => o.TP_CMD_ID == "T1").CMD_ORDER);
 
-                Oracle.StandIn.OracleDatabase.Execute("DROP TABLE LK_TP_CMD");
-                Assert.StartsWith("重排操作票 TP1 的顺序号失败：", helper.DeleteOrderOnOP_Template("TP1"));
+                Oracle.StandIn.OracleDatabase.Execute("CREATE TRIGGER refuse BEFORE UPDATE ON LK_TP_CMD BEGIN SELECT RAISE(ABORT, 'refused'); END");
+                try
+                {
+                    Assert.StartsWith("重排操作票 TP1 的顺序号失败：", helper.DeleteOrderOnOP_Template("TP1"));
+                }
+                finally
+                {
+                    Oracle.StandIn.OracleDatabase.Execute("DROP TRIGGER refuse");
+                }
             });
         }
 

@@ -6,6 +6,10 @@ using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.OperTicket.HelperInfo;
 using BrateRex.Qx.OperTicket.Service;
 using System.Linq;
+using BrateRex.Qx.IsoCert.Domain;
+using BrateRex.Qx.IsoCert.Service;
+using BrateRex.Qx.ORM.OpenAccess;
+using BrateRex.Qx.Workflow.Domain;
 using Xunit;
 
 namespace BrateRex.Qx.OperTicket.Tests
@@ -168,6 +172,178 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("源备注", new LK_OP_SE_Service().GetList(o => o.OP_SE_OP_ID == "OP1").Single().OP_SE_SE_DE);
                 Assert.Equal("源任务", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1").OP_OP_NM);
                 Assert.Equal("源分析", new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == "RA2").RA_RA_DE);
+            });
+        }
+
+        [Fact]
+        public void C2_turn_a_ticket_into_a_template()
+        {
+            Site.Run(() =>
+            {
+                Plant.Jsa();
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "任务", OP_RA_NO_P = "RA1", OP_OH_IS = 1 });
+                Plant.Step("OP1", "A", 1, "QF1", "1", "2");
+                new LK_OCMD_HA_Service().Add(new LK_OCMD_HA { OCMD_CMD_ID = "A", OCMD_HA_ID = "HZ1" });
+                new LK_OP_SE_Service().Add(new LK_OP_SE { OP_SE_RE_ID = "S1", OP_SE_OP_ID = "OP1", OP_SE_SE_DE = "备注" });
+                new LK_OP_TE_Service().Add(new LK_OP_TE { OP_TE_RE_ID = "T1", OP_TE_OP_ID = "OP1", OP_TE_SE_DE = "提示" });
+                new LK_OP_HA_Service().Add(new LK_OP_HA { OP_HA_RE_ID = "HA1", OP_HA_OP_ID = "OP1", OP_HA_HA_DE = "触电" });
+                var helper = new OperTicketClass();
+                Assert.Equal("", helper.OP_ChangeToTemplate("OP1", new System.Collections.Generic.List<string>(), "U001"));
+                Assert.Equal("", helper.HA_ChangeToTemplate("OP1", "C01"));
+
+                OP_TP_TK template = new OP_TP_TK_Service().GetOne(o => o.FR_OP_ID == "OP1");
+                Assert.Equal("任务|U001|1", template.TP_OP_NM + "|" + template.TP_RA_ID + "|" + template.OP_OH_IS);
+                LK_TP_CMD step = new LK_TP_CMD_Service().GetList(o => o.TP_OP_ID == template.TP_OP_ID).Single();
+                Assert.Equal("A|QF1", step.TP_CMD_DE + "|" + step.EQ_MA_NO_P);
+                Assert.Equal("HZ1", new LK_TCMD_HA_Service().GetList(o => o.TCMD_CMD_ID == step.TP_CMD_ID).Single().TCMD_HA_ID);
+                Assert.Equal("备注", new LK_OP_TP_SE_Service().GetList(o => o.TP_SE_OP_ID == template.TP_OP_ID).Single().TP_SE_SE_DE);
+                Assert.Equal("提示", new LK_OP_TP_TE_Service().GetList(o => o.TP_TE_OP_ID == template.TP_OP_ID).Single().TP_TE_SE_DE);
+                Assert.Equal("触电", new LK_OP_TP_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
+                Assert.Equal("停电作业分析", new RA_TP_RA_Service().GetOne(o => o.RA_TP_NO_P == template.TP_RA_NO_P).RA_TP_DE);
+                Assert.NotNull(new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1"));
+            });
+        }
+
+        [Fact]
+        public void C3_copy_a_JSA_under_a_new_number()
+        {
+            Site.Run(() =>
+            {
+                Plant.Jsa();
+                new BaseService<OA_WORKFLOWNAME>().Add(new OA_WORKFLOWNAME { FLOW_ID = "RA-V1", FLOW_KEY = "PE_RiskAssess", COMPANY_ID = "C01", IN_USE = 1 });
+                new BaseService<OA_WORKFLOWNAME>().Add(new OA_WORKFLOWNAME { FLOW_ID = "RA-D01", FLOW_KEY = "PE_RiskAssess", COMPANY_ID = "C01", DEPART_CODE = "D01", IN_USE = 1 });
+                new BaseService<OA_WORKFLOWNAME>().Add(new OA_WORKFLOWNAME { FLOW_ID = "RA-OLD", FLOW_KEY = "PE_RiskAssess", COMPANY_ID = "C01", DEPART_CODE = "D01", IN_USE = 0 });
+                var helper = new OperTicketClass();
+                string template, live, copy;
+                Assert.Equal("", helper.AddNewTPRiskAssess("RA1", "C01", out template));
+                Assert.Equal("", helper.AddNewRiskAssess(template, "C01", out live));
+                Assert.Equal("", helper.AddRANewRiskAssess(live, "C01", out copy));
+                Assert.Equal(3, new[] { "RA1", template, live, copy }.Skip(1).Distinct().Count());
+
+                RA_TP_RA templateJsa = new RA_TP_RA_Service().GetOne(o => o.RA_TP_NO_P == template);
+                Assert.Equal("停电作业分析|RA-D01", templateJsa.RA_TP_DE + "|" + templateJsa.RA_WF_VE);
+                LK_RA_TP_HA templateHazard = new LK_RA_TP_HA_Service().GetList(o => o.RA_TP_RA_NO == template).Single();
+                Assert.Equal("验电", new LK_RA_TP_CT_Service().GetList(o => o.RA_TP_HA_HA_NO == templateHazard.RA_TP_HA_HA_NO).Single().RA_TP_HA_CT_DE);
+                foreach (string number in new[] { live, copy })
+                {
+                    Assert.Equal("停电作业分析|RA-D01", new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == number).RA_RA_DE + "|" + new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == number).RA_WF_VE);
+                    Assert.Equal("QF1", new LK_RA_EQ_Service().GetList(o => o.RA_EQ_RA_ID == number).Single().RA_EQ_EQ_ID);
+                    Assert.Equal("停电", new LK_RA_ST_Service().GetList(o => o.RA_RA_NO == number).Single().WK_ST_DE);
+                    LK_RA_HA hazard = new LK_RA_HA_Service().GetList(o => o.RA_RA_NO == number).Single();
+                    Assert.Equal("验电", new LK_RA_CT_Service().GetList(o => o.RA_HA_HA_NO == hazard.RA_HA_HA_NO).Single().RA_HA_CT_DE);
+                }
+            });
+        }
+
+        [Fact]
+        public void C5_load_a_template_into_a_ticket()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                new OP_TP_TK_Service().Add(new OP_TP_TK { TP_OP_ID = "TP1", TP_OP_NM = "模板任务", TP_MAP_ID = "M1", COMPANY_ID = "C01" });
+                new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T-B", TP_OP_ID = "TP1", TP_CMD_DE = "断开QF1", EQ_MA_NO_P = "QF1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 2, OP_CMD_IS = 1 });
+                new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T-A", TP_OP_ID = "TP1", TP_CMD_DE = "拉开QS1", EQ_MA_NO_P = "QS1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 1, OP_CMD_IS = 1 });
+                new LK_TCMD_HA_Service().Add(new LK_TCMD_HA { TCMD_CMD_ID = "T-B", TCMD_HA_ID = "HZ1" });
+                new LK_OP_TP_SE_Service().Add(new LK_OP_TP_SE { TP_SE_RE_ID = "S1", TP_SE_OP_ID = "TP1", TP_SE_SE_DE = "模板备注" });
+                new LK_OP_TP_TE_Service().Add(new LK_OP_TP_TE { TP_TE_RE_ID = "T1", TP_TE_OP_ID = "TP1", TP_TE_SE_DE = "模板提示" });
+                new LK_OP_TP_HA_Service().Add(new LK_OP_TP_HA { OP_HA_RE_ID = "A1", OP_HA_OP_ID = "TP1", OP_HA_HA_DE = "模板危险点" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01" });
+                Plant.Step("OP1", "OLD", 1, "QF1", "2", "1");
+
+                var helper = new OperTicketClass();
+                Assert.Equal("", helper.CopyFromTemplate("TP1", "OP1", "C01", "PE_Equipment"));
+                Assert.Equal("", helper.HA_DeleteAndCopyFromTemplate("TP1", "OP1", "C01"));
+                var steps = new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == "OP1").OrderBy(o => o.CMD_ORDER).ToList();
+                Assert.Equal("拉开QS1|断开QF1", string.Join("|", steps.Select(o => o.OP_CMD_DE)));
+                Assert.Equal("HZ1", new LK_OCMD_HA_Service().GetList(o => o.OCMD_CMD_ID == steps[1].OP_CMD_ID).Single().OCMD_HA_ID);
+                Assert.Equal("模板备注", new LK_OP_SE_Service().GetList(o => o.OP_SE_OP_ID == "OP1").Single().OP_SE_SE_DE);
+                Assert.Equal("模板提示", new LK_OP_TE_Service().GetList(o => o.OP_TE_OP_ID == "OP1").Single().OP_TE_SE_DE);
+                Assert.Equal("模板危险点", new LK_OP_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
+                Assert.Equal("模板任务|M1", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1").OP_OP_NM + "|" + new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1").OP_MAP_ID);
+            });
+        }
+
+        [Fact]
+        public void C8_duplicate_a_ticket_as_a_new_draft()
+        {
+            Site.Run(() =>
+            {
+                Plant.Jsa();
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "任务", OP_ST_ID = 7, OP_RA_NO_P = "RA1", OP_DO_ID = "U1" });
+                Plant.Step("OP1", "A", 1, "QF1", "1", "2");
+                new LK_OCMD_HA_Service().Add(new LK_OCMD_HA { OCMD_CMD_ID = "A", OCMD_HA_ID = "HZ1" });
+                new LK_OP_TE_Service().Add(new LK_OP_TE { OP_TE_RE_ID = "T1", OP_TE_OP_ID = "OP1", OP_TE_SE_DE = "提示" });
+
+                string[] result = new OperTicketClass().GetCopyOperTicket("OP1", "C01").Split('|');
+                Assert.Equal("Y", result[0]);
+                OP_OP_TK copy = new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == result[1]);
+                Assert.Equal("任务|1|U1|1", copy.OP_OP_NM + "|" + copy.OP_ST_ID + "|" + copy.OP_DO_ID + "|" + copy.OP_OP_CP);
+                Assert.NotEqual("RA1", copy.OP_RA_NO_P);
+                Assert.Equal("停电作业分析", new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == copy.OP_RA_NO_P).RA_RA_DE);
+                LK_OP_CMD step = new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == copy.OP_OP_ID).Single();
+                Assert.Equal("A|0", step.OP_CMD_DE + "|" + step.OP_CMD_IS);
+                Assert.Equal("HZ1", new LK_OCMD_HA_Service().GetList(o => o.OCMD_CMD_ID == step.OP_CMD_ID).Single().OCMD_HA_ID);
+                Assert.Equal("提示", new LK_OP_TE_Service().GetList(o => o.OP_TE_OP_ID == copy.OP_OP_ID).Single().OP_TE_SE_DE);
+                OA_WORKFLOWINSTANCE flow = new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == copy.OP_OP_ID);
+                Assert.Equal("PE_OperTicket|1|U001|任务", flow.ENTITY_ID + "|" + flow.NODE_ID + "|" + flow.STARTER + "|" + flow.TITLE);
+                Assert.StartsWith("N|复制操作票失败：", new OperTicketClass().GetCopyOperTicket("OP9", "C01"));
+            });
+        }
+
+        private static void Template()
+        {
+            Plant.Seed();
+            new OP_TP_TK_Service().Add(new OP_TP_TK { TP_OP_ID = "TP1", TP_OP_NM = "停电操作", TP_TY_ID = "R", COMPANY_ID = "C01", TP_EQ_NO = "QF1", OP_OH_IS = 1 });
+            new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T-A", TP_OP_ID = "TP1", TP_CMD_DE = "拉开XXX隔离刀闸", EQ_MA_NO_P = "QS1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 1, OP_CMD_IS = 1 });
+            new SA_IS_PO_Service().Add(new SA_IS_PO { IS_PO_NO_P = "ISO1", COMPANY_ID = "C01", IS_PO_DE = "1号炉" });
+        }
+
+        [Fact]
+        public void C9_new_ticket_from_a_template()
+        {
+            Site.Run(() =>
+            {
+                Template();
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_OperTicket", GN_ST_ST_P = 1, GN_ST_DE = "编辑" });
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_OperTicket", GN_ST_ST_P = 3, GN_ST_DE = "审核" });
+                var helper = new OperTicketClass();
+                string[] plain = helper.AddFromTemplate("TP1", "C01").Split('|');
+                Assert.Equal("Y", plain[0]);
+                OP_OP_TK ticket = new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == plain[1]);
+                Assert.Equal("停电操作|QF1|TP1|1", ticket.OP_OP_NM + "|" + ticket.OP_EQ_NO + "|" + ticket.OP_TP_ID + "|" + ticket.OP_OH_IS);
+                Assert.Equal("拉开XXX隔离刀闸", new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == plain[1]).Single().OP_CMD_DE);
+                Assert.Equal("1", new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == plain[1]).NODE_ID);
+
+                new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "ST_AddOPByStatu", STRVALUE = "U9" });
+                string[] isolated = helper.AddFromTemplate("TP1", "C01", "ISO1").Split('|');
+                ticket = new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == isolated[1]);
+                Assert.Equal("1号炉停电操作|ISO1", ticket.OP_OP_NM + "|" + ticket.OP_EQ_NO);
+                Assert.Equal("拉开1号炉隔离刀闸", new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == isolated[1]).Single().OP_CMD_DE);
+                Assert.Equal("3", new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == isolated[1]).NODE_ID);
+                OA_WORKFLOWAPPROVE approval = new BaseService<OA_WORKFLOWAPPROVE>().GetList(o => o.BUSINESS_ID == isolated[1]).Single();
+                Assert.Equal("1|U9|U001", approval.NODE_ID + "|" + approval.APPROVER + "|" + approval.USER_ID);
+
+                new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "OPIsApprove", STRVALUE = "1" });
+                string[] approved = helper.AddFromTemplate("TP1", "C01").Split('|');
+                Assert.Equal("1", new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == approved[1]).NODE_ID);
+                Assert.Equal("N|未获取到模板、历史票或源操作票的编号", helper.AddFromTemplate("", "C01"));
+            });
+        }
+
+        [Fact]
+        public void C10_one_ticket_per_isolation_point_and_intake_number()
+        {
+            Site.Run(() =>
+            {
+                Template();
+                var helper = new OperTicketClass();
+                Assert.Equal("", helper.AddOperTicket("TP1", "IC1", "ISO1", "U1", "李四", "2", "RO1", "C01"));
+                OP_OP_TK ticket = new OP_OP_TK_Service().GetOne(o => o.OP_IC_NO == "IC1");
+                Assert.Equal("1号炉停电操作|U1|李四|2|RO1", ticket.OP_OP_NM + "|" + ticket.OP_DO_ID + "|" + ticket.OP_DO_US + "|" + ticket.OP_OP_JZ + "|" + ticket.OP_OP_XK);
+                Assert.Equal("隔离点：ISO1已生成操作票:" + ticket.OP_OP_ID + "，自动过滤不在生成！\n", helper.AddOperTicket("TP1", "IC1", "ISO1", "U1", "李四", "2", "RO1", "C01"));
+                Assert.Equal(1, new OP_OP_TK_Service().GetCount(o => true));
+                Assert.StartsWith("隔离点：ISO1生成操作票失败！", helper.AddOperTicket("", "IC1", "ISO1", "U1", "李四", "2", "RO1", "C01"));
             });
         }
     }

@@ -25,6 +25,16 @@ namespace BrateRex.Qx.OperTicket.Tests
             new LK_EQ_ES_Service().Add(new LK_EQ_ES { EQ_MA_NO_P = "QF1", EQ_FR_ST = "1", EQ_TO_ST = "2", LOGIC = "QS1=2", COMPANYID = "C01" });
         }
 
+        /// <summary>A JSA RA1 with one piece of equipment, one step, one hazard and one control.</summary>
+        public static void Jsa()
+        {
+            new BrateRex.Qx.JSA.Service.RA_RA_RA_Service().Add(new BrateRex.Qx.JSA.Domain.RA_RA_RA { RA_RA_NO_P = "RA1", COMPANY_ID = "C01", RA_RA_DE = "停电作业分析", RA_RA_FX_DJ = "中" });
+            new BrateRex.Qx.JSA.Service.LK_RA_EQ_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_EQ { RA_EQ_RA_ID = "RA1", RA_EQ_EQ_ID = "QF1" });
+            new BrateRex.Qx.JSA.Service.LK_RA_ST_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_ST { RA_RA_NO = "RA1", WK_ST_NO = 1, WK_ST_DE = "停电" });
+            new BrateRex.Qx.JSA.Service.LK_RA_HA_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_HA { RA_RA_NO = "RA1", RA_ST_NO = "1", RA_HA_NO = "H1", RA_HA_HA_NO = "G1", RA_HA_DE = "触电" });
+            new BrateRex.Qx.JSA.Service.LK_RA_CT_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_CT { RA_HA_HA_NO = "G1", RA_HA_CT_NO = "C1", RA_HA_CT_DE = "验电" });
+        }
+
         public static LK_OP_CMD Step(string ticket, string id, int order, string equipment, string from, string to)
         {
             var step = new LK_OP_CMD { OP_CMD_ID = id, OP_OP_ID = ticket, CMD_ORDER = order, EQ_MA_NO_P = equipment, EQ_FR_ST = from, EQ_TO_ST = to, OP_CMD_IS = 1, COMPANY_ID = "C01", OP_CMD_DE = id };
