@@ -300,5 +300,53 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("新内容", new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == "A").OP_CMD_DE);
             });
         }
+
+        private static System.Data.DataTable Table(params string[] columns)
+        {
+            var table = new System.Data.DataTable();
+            foreach (string column in columns) table.Columns.Add(column);
+            return table;
+        }
+
+        [Fact]
+        public void O13_import_templates_from_three_tables()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                new LU_OP_TY_Service().Add(new LU_OP_TY { OP_TY_ID = "R", OP_TY_NM = "倒闸操作", COMPANY_ID = "C01" });
+                new LU_SA_ZY_Service().Add(new LU_SA_ZY { LU_CODE = "DQ", LU_DESC = "电气专业", COMPANYID = "C01" });
+                new LU_SA_JZ_Service().Add(new LU_SA_JZ { LU_CODE = "2", LU_DESC = "2号机组", COMPANYID = "C01" });
+                new C_TYPE_Service().Add(new C_TYPE { LU_CODE = "CG1", LU_DESC = "典型操作", ENTITY_ID = "OP_Template", COMPANYID = "C01" });
+                new LU_OP_VB_Service().Add(new LU_OP_VB { OP_VB_ID = "VB1", OP_VB_NM = "拉开", COMPANY_ID = "C01" });
+                new C_USER_Service().Add(new C_USER { US_CODE = "U1", US_NAME = "李四", US_COMPANY = "C01" });
+                var steps = Table("操作票流水号", "操作票类型", "操作任务名称", "专业", "指令顺序", "操作指令描述", "是否为操作指令", "设备编码", "操作动作", "初始状态", "目标状态",
+                    "备注", "机组", "类别", "是否关键步骤", "编写人", "初审人", "审核人", "批准人", "编写时间", "初审时间", "批准时间", "审核时间", "版本号");
+                steps.Rows.Add("TP1", "倒闸", "1号开关停电", "电气", "1", "拉开QS1", "是", "QS1", "拉开", "运行", "检修", "", "2号", "典型", "是", "李四", "", "李四", "", "2026-12-01", "", "", "", "V1");
+                steps.Rows.Add("TP1", "倒闸", "1号开关停电", "电气", "2", "检查QS1", "否", "QS1", "", "", "", "", "2号", "典型", "否", "", "", "", "", "", "", "", "", "V1");
+                steps.Rows.Add("TP2", "未知类型", "查不到的模板", "未知专业", "1", "步骤", "是", "QF1", "未知动作", "未知状态", "检修", "", "9号", "未知", "否", "", "", "", "", "", "", "", "", "V1");
+                var risks = Table("操作票流水号", "主要操作风险");
+                risks.Rows.Add("TP1", "误拉刀闸");
+                risks.Rows.Add("TP1", "误拉刀闸");
+                var measures = Table("操作票流水号", "需采取的控制措施");
+                measures.Rows.Add("TP1", "核对设备编号");
+
+                Assert.Equal("导入成功！", new OPHelper().SaveExcelOpTp(steps, risks, measures, "C01"));
+                OP_TP_TK first = new OP_TP_TK_Service().GetOne(o => o.TP_OP_ID == "TP1");
+                Assert.Equal("R|DQ|2|CG1|U1|U1", first.TP_TY_ID + "|" + first.TP_OP_ZY + "|" + first.TP_OP_JZ + "|" + first.TP_OP_CG + "|" + first.TP_OP_AG_US + "|" + first.TP_OP_RD_ID);
+                Assert.Equal(new System.DateTime(2026, 12, 1), first.TP_OP_AG_DT);
+                var firstSteps = new LK_TP_CMD_Service().GetList(o => o.TP_OP_ID == "TP1").OrderBy(o => o.CMD_ORDER).ToList();
+                Assert.Equal("拉开QS1|VB1|1|2|1|1", firstSteps[0].TP_CMD_DE + "|" + firstSteps[0].CMD_VB_ID + "|" + firstSteps[0].EQ_FR_ST + "|" + firstSteps[0].EQ_TO_ST + "|" + firstSteps[0].OP_CMD_IS + "|" + firstSteps[0].TP_CMD_IS_KEY);
+                Assert.Equal("检查QS1|0", firstSteps[1].TP_CMD_DE + "|" + firstSteps[1].OP_CMD_IS);
+                Assert.Equal("误拉刀闸", new LK_OP_TP_SE_Service().GetList(o => o.TP_SE_OP_ID == "TP1").Single().TP_SE_SE_DE);
+                Assert.Equal("核对设备编号", new LK_OP_TP_TE_Service().GetList(o => o.TP_TE_OP_ID == "TP1").Single().TP_TE_SE_DE);
+                Assert.Equal("PE_TPOperTicket", new BrateRex.Qx.ORM.OpenAccess.BaseService<BrateRex.Qx.Workflow.Domain.OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == "TP1").ENTITY_ID);
+
+                OP_TP_TK second = new OP_TP_TK_Service().GetOne(o => o.TP_OP_ID == "TP2");
+                Assert.Equal("查不到的模板||||", second.TP_OP_NM + "|" + second.TP_TY_ID + "|" + second.TP_OP_ZY + "|" + second.TP_OP_JZ + "|" + second.TP_OP_CG);
+                LK_TP_CMD unmatched = new LK_TP_CMD_Service().GetList(o => o.TP_OP_ID == "TP2").Single();
+                Assert.Equal("||2", unmatched.CMD_VB_ID + "|" + unmatched.EQ_FR_ST + "|" + unmatched.EQ_TO_ST);
+            });
+        }
     }
 }

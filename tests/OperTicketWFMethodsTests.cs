@@ -11,6 +11,7 @@ using System.Linq;
 using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.OperTicket.HelperInfo;
 using BrateRex.Qx.OperTicket.Service;
+using BrateRex.Qx.Together;
 using Xunit;
 
 namespace BrateRex.Qx.OperTicket.Tests
@@ -245,6 +246,82 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("", wf.Add_OperTicketBook("OP1", "4", "C01"));
                 SA_PE_LI book = new SA_PE_LI_Service().GetList(o => true).Single();
                 Assert.Equal("OP1|4|任务|李四", book.SD_NO + "|" + book.SD_STATUS + "|" + book.SD_TITLE + "|" + book.SD_GZFZ_USER);
+            });
+        }
+
+        [Fact]
+        public void W2_choose_the_next_branch()
+        {
+            Site.Run(() =>
+            {
+                Option("OP_TSTypeId", "TS");
+                Option("OP_EndStatu", "9");
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_TY_ID = "TS", OP_OP_ZY = "DQ", OP_TP_ID = "TP1", OP_OP_CP = 2, OP_ST_ID = 1 });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP2", COMPANY_ID = "C01", OP_ST_ID = 1 });
+                var wf = new OperTicketWFMethods();
+                Assert.Equal("1|0", wf.ShowNextNodeByOPType("PE_OperTicket", "", "C01", "OP1") + "|" + wf.ShowNextNodeByOPType("PE_OperTicket", "", "C01", "OP2"));
+                Assert.Equal("TS|", wf.ShowNextNodeByOPSType("PE_OperTicket", "", "C01", "OP1") + "|" + wf.ShowNextNodeByOPSType("PE_OperTicket", "", "C01", "OP2"));
+                Assert.Equal("DQ|", wf.ShowNextNodeByOPSZY("PE_OperTicket", "", "C01", "OP1") + "|" + wf.ShowNextNodeByOPSZY("PE_OperTicket", "", "C01", "OP2"));
+                Assert.Equal("1|0", wf.OP_ShowOPByTemplate("PE_OperTicket", "", "C01", "OP1") + "|" + wf.OP_ShowOPByTemplate("PE_OperTicket", "", "C01", "OP2"));
+                Assert.Equal("2|0", wf.OP_CopyChooseRoute("PE_OperTicket", "", "C01", "OP1") + "|" + wf.OP_CopyChooseRoute("PE_OperTicket", "", "C01", "OP2"));
+                Assert.Equal("操作票OP9不存在", wf.OP_ShowOPByTemplate("PE_OperTicket", "", "C01", "OP9"));
+
+                Plant.Step("OP1", "A", 1, "QF1", "1", "2");
+                Assert.Equal("1", wf.OP_ShowNextByID("OP1"));
+                Plant.Step("OP2", "B", 1, "QF1", "2", "1");
+                Assert.Equal("0", wf.OP_ShowNextByID("OP1"));
+            });
+        }
+
+        [Fact]
+        public void W3_approvers_for_the_next_node_as_JSON()
+        {
+            Site.Run(() =>
+            {
+                new C_USER_Service().Add(new C_USER { US_CODE = "U1", US_NAME = "李四", US_COMPANY = "C01", US_PEZY_ID = "DQ" });
+                new C_USER_Service().Add(new C_USER { US_CODE = "U2", US_NAME = "王五", US_COMPANY = "C01" });
+                new C_USER_Service().Add(new C_USER { US_CODE = "U3", US_NAME = "赵六", US_COMPANY = "C01" });
+                foreach (string user in new[] { "U1", "U2" })
+                    new BrateRex.Qx.ORM.OpenAccess.BaseService<LK_US_GR>().Add(new LK_US_GR { US_GR_GR_ID = "5", US_GR_US_ID = user, COMPANYID = "C01" });
+                new LU_SA_ZY_Service().Add(new LU_SA_ZY { LU_CODE = "DQ", LU_DESC = "电气", COMPANYID = "C01", DELETEFLAG = 0 });
+                new LU_PE_RO_Service().Add(new LU_PE_RO { PE_RO_ID = "RO1", PE_RO_DE = "值长", COMPANYID = "C01", ORDER_ID = 1 });
+                new LK_US_ST_Service().Add(new LK_US_ST { US_ST_ST_ID = "RO1", US_ST_US_ID = "U1", COMPANYID = "C01" });
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_OperTicket", GN_ST_ST_P = 2, GN_ST_DE = "审核", GN_AP_RL = "5" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_XK = "RO1" });
+                WFHelper.StartNew("PE_OperTicket", "OP1", true, "C01", "U001", null, "任务");
+                var wf = new OperTicketWFMethods();
+
+                Assert.Equal("[{\"GroupName\":\"值长\",\"AppUsers\":\"U1,李四,DQ\",\"Specialty\":\"DQ|电气\"}]", wf.SetAppUserWithOP("PE_OperTicket", "OP1", "2", null));
+                Assert.Equal("[{\"GroupName\":\"其他\",\"AppUsers\":\"U2,王五,\",\"Specialty\":\"\"},{\"GroupName\":\"值长\",\"AppUsers\":\"U1,李四,DQ\",\"Specialty\":\"DQ|电气\"}]",
+                    wf.GetZYUserForWorkFlow("PE_OperTicket", "OP1", "2", "C01"));
+                Assert.Equal("[{\"GroupName\":\"\",\"AppUsers\":\"U001,张三,\",\"Specialty\":\"\"}]", wf.SetAppUserWithLoginUserID("PE_OperTicket", "OP1", "2", "C01"));
+                Assert.Equal(new[] { "U1", "U2" }, wf.GetUserListWithJueShe("5", "C01").Select(u => u.US_CODE).OrderBy(c => c));
+                Assert.Null(wf.GetUserListWithJueShe("x", "C01"));
+                Assert.Equal("[]", wf.SetAppUserWithOP("PE_OperTicket", "OP1", "9", "C01"));
+            });
+        }
+
+        [Fact]
+        public void W7_clash_with_other_open_tickets()
+        {
+            Site.Run(() =>
+            {
+                Option("OP_EndStatu", "9");
+                Option("Executing", "5");
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_ST_ID = 1 });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP2", COMPANY_ID = "C01", OP_ST_ID = 3 });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP3", COMPANY_ID = "C01", OP_ST_ID = 9 });
+                Plant.Step("OP1", "A", 1, "QF1", "1", "2");
+                Plant.Step("OP3", "C", 1, "QF1", "2", "1");
+                var wf = new OperTicketWFMethods();
+                Assert.Equal("", wf.OP_ZL_SB_VerifyInitial("OP1"));
+                Plant.Step("OP2", "B", 1, "QF1", "2", "1");
+                Assert.Equal("操作票OP2正在操作设备【QF1】", wf.OP_ZL_SB_VerifyInitial("OP1"));
+                Assert.Equal("", wf.OP_ZL_SB_Verify("OP1"));
+                OP_OP_TK other = Ticket("OP2");
+                other.OP_ST_ID = 5;
+                new OP_OP_TK_Service().Update(other);
+                Assert.Equal("操作票OP2正在操作设备【QF1】", wf.OP_ZL_SB_Verify("OP1"));
             });
         }
     }

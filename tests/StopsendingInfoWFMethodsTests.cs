@@ -3,6 +3,7 @@ using BrateRex.Qx.OperTicket.HelperInfo;
 using BrateRex.Qx.OperTicket.Service;
 using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Module.Common.Service;
+using System.Linq;
 using Xunit;
 
 namespace BrateRex.Qx.OperTicket.Tests
@@ -76,6 +77,25 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("STOP-000001", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "ST1").OP_OP_YX_ID);
                 Assert.Equal("", wf.UpdateYXId("ST1", "C01"));
                 Assert.Equal("STOP-000002", new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "ST1").OP_OP_YX_ID);
+            });
+        }
+
+        [Fact]
+        public void S4_one_stop_sending_ticket_per_step()
+        {
+            Site.Run(() =>
+            {
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "停送电", OP_SH_SYS = 7 });
+                Plant.Step("OP1", "B", 2, "QF1", "1", "2");
+                Plant.Step("OP1", "A", 1, "QS1", "1", "2");
+                Assert.Equal("", new StopsendingInfoWFMethods().ST_AddByIso("OP1", "C01"));
+                var tickets = new OP_OP_TK_Service().GetList(o => o.OP_OP_ID != "OP1").OrderBy(o => o.OP_OP_ID).ToList();
+                Assert.Equal(new[] { "Q_ST_OP_OP_TK-000001", "Q_ST_OP_OP_TK-000002" }, tickets.Select(o => o.OP_OP_ID));
+                Assert.Equal("停送电|7|1", tickets[0].OP_OP_NM + "|" + tickets[0].OP_SH_SYS + "|" + tickets[0].OP_OP_TY);
+                Assert.Equal("A", new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == tickets[0].OP_OP_ID).Single().OP_CMD_DE);
+                Assert.Equal("B", new LK_OP_CMD_Service().GetList(o => o.OP_OP_ID == tickets[1].OP_OP_ID).Single().OP_CMD_DE);
+                var flow = new BrateRex.Qx.ORM.OpenAccess.BaseService<BrateRex.Qx.Workflow.Domain.OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == tickets[1].OP_OP_ID);
+                Assert.Equal("PE_Stopsending|1", flow.ENTITY_ID + "|" + flow.NODE_ID);
             });
         }
     }
