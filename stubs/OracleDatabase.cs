@@ -74,14 +74,25 @@ namespace Oracle.StandIn
         }
     }
 
-    /// <summary>Oracle's TO_DATE(text, format).</summary>
+    /// <summary>
+    /// Oracle's TO_DATE(text, format). As Oracle does, it reads the numbers of the text in the
+    /// order of the format's fields and passes over the punctuation between them, so
+    /// "2026/12/14 8:05:09" is read by 'yyyy-mm-dd hh24:mi:ss'.
+    /// </summary>
     [SqliteFunction(Name = "TO_DATE", Arguments = 2, FuncType = FunctionType.Scalar)]
     public class ToDate : SqliteFunction
     {
         public override object Invoke(object[] args)
         {
-            string format = Convert.ToString(args[1]).ToLowerInvariant().Replace("mm", "MM").Replace("hh24", "HH").Replace("mi", "mm");
-            return DateTime.ParseExact(Convert.ToString(args[0]), format, CultureInfo.InvariantCulture);
+            string[] fields = Regex.Matches(Convert.ToString(args[1]).ToLowerInvariant(), "yyyy|mm|dd|hh24|hh|mi|ss").Cast<Match>().Select(m => m.Value).ToArray();
+            int[] numbers = Regex.Matches(Convert.ToString(args[0]), "[0-9]+").Cast<Match>().Select(m => int.Parse(m.Value)).ToArray();
+            Func<string, int> part = field =>
+            {
+                int i = Array.IndexOf(fields, field);
+                return i >= 0 && i < numbers.Length ? numbers[i] : 0;
+            };
+            var date = new DateTime(part("yyyy"), Math.Max(part("mm"), 1), Math.Max(part("dd"), 1), part("hh24") + part("hh"), part("mi"), part("ss"));
+            return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }

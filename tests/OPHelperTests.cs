@@ -348,5 +348,30 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("||2", unmatched.CMD_VB_ID + "|" + unmatched.EQ_FR_ST + "|" + unmatched.EQ_TO_ST);
             });
         }
+
+        [Fact]
+        public void O14_read_a_free_text_step_into_equipment_and_states()
+        {
+            Site.Run(() =>
+            {
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_Equipment", GN_ST_ST_P = 0, GN_ST_DE = "分", REMARK = "拉开&断开" });
+                new LU_GN_ST_Service().Add(new LU_GN_ST { SYS_ID = "C01", GN_ST_EN = "PE_Equipment", GN_ST_ST_P = 1, GN_ST_DE = "合", REMARK = "合上" });
+                new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QS-101", COMPANY_ID = "C01" });
+                LK_OP_CMD open = Plant.Step("OP1", "A", 1, null, null, null);
+                open.OP_CMD_DE = "拉开QS-101隔离刀闸";
+                LK_OP_CMD check = Plant.Step("OP1", "B", 2, null, null, null);
+                check.OP_CMD_DE = "检查QS-101已合上";
+                var helper = new OPHelper();
+                helper.ExplainLK_OP_CMD(open);
+                helper.ExplainLK_OP_CMD(check);
+
+                LK_OP_CMD saved = new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == "A");
+                Assert.Equal("QS-101|1|0|1", saved.EQ_MA_NO_P + "|" + saved.EQ_FR_ST + "|" + saved.EQ_TO_ST + "|" + saved.OP_CMD_IS);
+                saved = new LK_OP_CMD_Service().GetOne(o => o.OP_CMD_ID == "B");
+                Assert.Equal("QS-101|1||0", saved.EQ_MA_NO_P + "|" + saved.EQ_FR_ST + "|" + saved.EQ_TO_ST + "|" + saved.OP_CMD_IS);
+                CM_EQ_MA equipment = new CM_EQ_MA_Service().GetOne("QS-101", "C01");
+                Assert.Equal("QS-101|QS-101", equipment.EQ_MA_DE + "|" + equipment.EQ_MA_RN);
+            });
+        }
     }
 }

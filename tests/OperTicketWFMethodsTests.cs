@@ -324,5 +324,31 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("操作票OP2正在操作设备【QF1】", wf.OP_ZL_SB_Verify("OP1"));
             });
         }
+
+        [Fact]
+        public void W12_shift_log_entries()
+        {
+            Site.Run(() =>
+            {
+                Oracle.StandIn.OracleDatabase.Execute("INSERT INTO lu_retype (ty_no, ty_unit) VALUES ('T1', '02')");
+                Oracle.StandIn.OracleDatabase.Execute("INSERT INTO lu_retype (ty_no, ty_unit) VALUES ('T9', '09')");
+                foreach (string shift in new[] { "S07", "S09", "S08" })
+                    Oracle.StandIn.OracleDatabase.Execute("INSERT INTO c_shiftinfo (si_code, si_retype) VALUES ('" + shift + "', 'T1')");
+                new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF1", COMPANY_ID = "C01", EQ_MA_DE = "1号开关" });
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "张三's 任务", OP_EQ_NO = "QF1", OP_OP_JZ = "2" });
+                var wf = new OperTicketWFMethods();
+                System.DateTime before = System.DateTime.Now.AddSeconds(-2);
+
+                Assert.Equal("", wf.AddDutyLog("OP1", "C01"));
+                Assert.Equal("", wf.AddEndDutyLog("OP1", "C01"));
+                var rows = Oracle.StandIn.OracleDatabase.Query("SELECT re_sicode, re_content, re_unit, re_raiser, re_time, re_event FROM C_RECORD ORDER BY rowid").Rows;
+                Assert.Equal(2, rows.Count);
+                Assert.Equal("S09|操作票：发出 OP1 1号开关 张三's 任务|02|U001|066", rows[0][0] + "|" + rows[0][1] + "|" + rows[0][2] + "|" + rows[0][3] + "|" + rows[0][5]);
+                Assert.Equal("操作票：执行 OP1 1号开关 张三's 任务 完毕。", rows[1][1]);
+                Assert.InRange(System.Convert.ToDateTime(rows[0][4]), before, System.DateTime.Now.AddSeconds(2));
+
+                Assert.Equal("08|03|13|14|", wf.TmCode("0") + "|" + wf.TmCode("3") + "|" + wf.TmCode("8") + "|" + wf.TmCode("9") + "|" + wf.TmCode("X"));
+            });
+        }
     }
 }

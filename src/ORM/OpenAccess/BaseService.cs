@@ -190,11 +190,13 @@ namespace BrateRex.Qx.ORM.OpenAccess
 
         public IList<TRow> GetListBySQL<TRow>(string sql) where TRow : new()
         {
+            EnsureTable();
             return Fill<TRow>(OracleDatabase.Query(sql));
         }
 
         public int ExecuteNonQuery(string sql)
         {
+            EnsureTable();
             return OracleDatabase.Execute(sql);
         }
     }
