@@ -264,10 +264,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                                         LK_OP_CMD_T.OP_OP_FI = 0;
                                         LK_OP_CMD_T.ISTEMP = 0;
                                         // recCount was already incremented above, so the first new
-                                        // command gets existing count + 2. Example: 3 stored
-                                        // commands give CMD_ORDER 5, 6, ... Orders are not dense
-                                        // here; AutoOrder or MoveCMDOrder renumbers them.
-                                        LK_OP_CMD_T.CMD_ORDER = recCount + 1;
+                                        // command gets existing count + 1. Example: 3 stored
+                                        // commands give CMD_ORDER 4, 5, ...
+                                        LK_OP_CMD_T.CMD_ORDER = recCount;
                                         if (!string.IsNullOrEmpty(strVPPCMD[1]))
                                         {
                                             string[] check_Wuxian = strVPPCMD[1].Split('*');
@@ -467,11 +466,11 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     // throws and the exception message is returned.
                     KeyValue _Temp = listOperate[args.DelectIndex];
                     // The last character of the key is the OP_CMD_IS flag. A "1" entry may only be
-                    // undone when no later "1" entry exists before the final list element.
+                    // undone when no later "1" entry exists in the list.
                     if (_Temp.Key.Substring(_Temp.Key.Length - 1, 1) == "1")
                     {
                         #region 最后一条
-                        for (int i = args.DelectIndex + 1; i < listOperate.Count - 1; i++)
+                        for (int i = args.DelectIndex + 1; i < listOperate.Count; i++)
                         {
                             if (listOperate[i].Key.Substring(listOperate[i].Key.Length - 1, 1) == "1")
                             {
@@ -602,8 +601,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 if (listLK_MA_EL == null || listLK_MA_EL.Count == 0)
                     return;
                 OrderBy order = OrderBy.FromExpression<LK_OP_CMD>(o => o.CMD_ORDER, true);
-                // Commands are walked by ascending CMD_ORDER. An element touched by several
-                // commands therefore ends on the from-state of its last one.
+                // Commands are walked by descending CMD_ORDER. An element touched by several
+                // commands therefore ends on the from-state of its first one.
                 List<LK_OP_CMD> list = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == CodeID && o.OP_CMD_IS == 1, null, 1000, order) as List<LK_OP_CMD>;
                 if (list != null && list.Count > 0)
                 {
@@ -1163,9 +1162,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 return "指令不可以移动顺序！";
             }
             // Positions are spread on a float scale so the moved command can be slotted between
-            // neighbours: original index i, moved to i+1.5 when isUp is "1" and i-1.5 otherwise.
-            // Example with four commands where index 1 moves down: keys 0, 2.5, 2, 3 sort to 0, 2,
-            // 2.5, 3, so it swaps with index 2.
+            // neighbours: original index i, moved up to i-1.5 when isUp is "1" and down to i+1.5
+            // otherwise. Example with four commands where index 1 moves down: keys 0, 2.5, 2, 3
+            // sort to 0, 2, 2.5, 3, so it swaps with index 2.
             float newpos =0;
             //以下算法新加入位置信息,i是原始位置，i+1.5是新的位置，如果是向上是,i-1.5
             Dictionary<float, LK_OP_CMD> maplist = new Dictionary<float, LK_OP_CMD>();
@@ -1174,7 +1173,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 if (getList[i]==ops)
                 {
                     newpos = i;
-                    newpos = newpos + (Convert.ToInt32(isUp) == 1 ? 1.5f : -1.5f);
+                    newpos = newpos + (Convert.ToInt32(isUp) == 1 ? -1.5f : 1.5f);
                     maplist.Add(newpos, getList[i]);
                 }
                 else

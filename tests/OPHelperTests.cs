@@ -373,5 +373,37 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("QS-101|QS-101", equipment.EQ_MA_DE + "|" + equipment.EQ_MA_RN);
             });
         }
+
+        [Fact]
+        public void O11_interlock_and_wording_on_the_diagram()
+        {
+            Site.Run(() =>
+            {
+                Plant.Seed();
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "1号开关停电" });
+                new BrateRex.Qx.IsoCert.Service.SA_IS_PO_Service().Add(new BrateRex.Qx.IsoCert.Domain.SA_IS_PO { IS_PO_NO_P = "P1", IS_PO_EQ = "G1", IS_PO_DE = "1号炉隔离点", COMPANY_ID = "C01" });
+                LK_OP_CMD step = Plant.Step("OP1", "A", 1, "QS1", "1", "2");
+                step.HA_EQ_ID = "G1";
+                new LK_OP_CMD_Service().Update(step);
+                System.Collections.Generic.IList<VPPElement> diagram = Plant.Diagram();
+                var helper = new OPHelper();
+                helper.VPPInitData(diagram, "C01", "OP1", "U001", "M1");
+                Assert.Equal("1号开关停电", helper.GetOPTitle());
+                Assert.Equal("1|2", diagram[0].STATE_ID + "|" + diagram[1].STATE_ID);
+                Assert.Equal("G1|1号炉隔离点", string.Join(",", helper.GetListGWinfo("U001", "M1").Select(g => g.HA_EQ_ID + "|" + g.HA_EQ_DES)));
+
+                diagram[1].STATE_ID = 1;
+                Assert.Equal("设备【QS1】【1号刀闸】不在【检修】位置，不满足操作条件", helper.VPPLogicCheck(ref diagram, "QF1", "1", "2", "C01", "U001", "M1"));
+                diagram[1].STATE_ID = 2;
+                Assert.Equal("", helper.VPPLogicCheck(ref diagram, "QF1", "1", "2", "C01", "U001", "M1"));
+                OrdersInfo orders = helper.SyntheticOPCMD("QF1", "KG", "1", "2", "U001", "G1", "1号炉隔离点", "M1");
+                Assert.Equal("", orders.Error);
+                Assert.Equal("断开1号开关|QF1*G1|1|2|1", orders.Info.Single().Key);
+                Assert.Equal("设备【QS1】【1号刀闸】，设备类型【DZ】未设置从检修->运行的操作指令", helper.SyntheticOPCMD("QS1", "DZ", "2", "1", "U001", "", "", "M1").Error);
+
+                helper.SetListGWinfo(new System.Collections.Generic.List<GWinfo>(), "U001", "M1");
+                Assert.Empty(helper.GetListGWinfo("U001", "M1"));
+            });
+        }
     }
 }

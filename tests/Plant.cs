@@ -2,6 +2,8 @@ using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Module.Common.Service;
 using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.OperTicket.Service;
+using BrateRex.Qx.VPP.Domain;
+using System.Collections.Generic;
 
 namespace BrateRex.Qx.OperTicket.Tests
 {
@@ -20,8 +22,8 @@ namespace BrateRex.Qx.OperTicket.Tests
             var equipment = new CM_EQ_MA_Service();
             equipment.Add(new CM_EQ_MA { EQ_MA_NO_P = "QF1", EQ_MA_RN = "QF1", COMPANY_ID = "C01", EQ_MA_DE = "1号开关", EQ_MA_TY = "KG", EQ_MA_EL_ST = 1 });
             equipment.Add(new CM_EQ_MA { EQ_MA_NO_P = "QS1", EQ_MA_RN = "QS1", COMPANY_ID = "C01", EQ_MA_DE = "1号刀闸", EQ_MA_TY = "DZ", EQ_MA_EL_ST = 1 });
-            new LK_EQ_TY_ST_Service().Add(new LK_EQ_TY_ST { TY_ST_TY_ID = "KG", EQ_FR_ST = "1", EQ_TO_ST = "2", OP_CMD_DE = "断开" });
-            new LK_EQ_TY_ST_Service().Add(new LK_EQ_TY_ST { TY_ST_TY_ID = "DZ", EQ_FR_ST = "1", EQ_TO_ST = "2", OP_CMD_DE = "拉开" });
+            new LK_EQ_TY_ST_Service().Add(new LK_EQ_TY_ST { TY_ST_TY_ID = "KG", EQ_FR_ST = "1", EQ_TO_ST = "2", OP_CMD_DE = "断开*" });
+            new LK_EQ_TY_ST_Service().Add(new LK_EQ_TY_ST { TY_ST_TY_ID = "DZ", EQ_FR_ST = "1", EQ_TO_ST = "2", OP_CMD_DE = "拉开*" });
             new LK_EQ_ES_Service().Add(new LK_EQ_ES { EQ_MA_NO_P = "QF1", EQ_FR_ST = "1", EQ_TO_ST = "2", LOGIC = "QS1=2", COMPANYID = "C01" });
         }
 
@@ -33,6 +35,16 @@ namespace BrateRex.Qx.OperTicket.Tests
             new BrateRex.Qx.JSA.Service.LK_RA_ST_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_ST { RA_RA_NO = "RA1", WK_ST_NO = 1, WK_ST_DE = "停电" });
             new BrateRex.Qx.JSA.Service.LK_RA_HA_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_HA { RA_RA_NO = "RA1", RA_ST_NO = "1", RA_HA_NO = "H1", RA_HA_HA_NO = "G1", RA_HA_DE = "触电" });
             new BrateRex.Qx.JSA.Service.LK_RA_CT_Service().Add(new BrateRex.Qx.JSA.Domain.LK_RA_CT { RA_HA_HA_NO = "G1", RA_HA_CT_NO = "C1", RA_HA_CT_DE = "验电" });
+        }
+
+        /// <summary>The diagram of map M1 as the VPP control hands it over: QF1 and QS1, not yet painted.</summary>
+        public static List<VPPElement> Diagram()
+        {
+            return new List<VPPElement>
+            {
+                new VPPElement { EQ_MA_NO = "QF1", EQ_MA_NAME = "1号开关", EQ_TY_TY_P = "KG", MA_TY_TY_ID = "KG", sid = "e1" },
+                new VPPElement { EQ_MA_NO = "QS1", EQ_MA_NAME = "1号刀闸", EQ_TY_TY_P = "DZ", MA_TY_TY_ID = "DZ", sid = "e2" },
+            };
         }
 
         public static LK_OP_CMD Step(string ticket, string id, int order, string equipment, string from, string to)
