@@ -1003,9 +1003,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 if (_CM_EQ_MAList != null && _CM_EQ_MAList.Count > 0)
                 {
                     CM_EQ_MA _CM_EQ_MA = _CM_EQ_MAList.Find(o => o.EQ_MA_NO_P == EQ_ID);
-                    // Equipment that is not cached yet is loaded into the session lists. EQ_RN_ID
-                    // then stays empty, so no rule below can match it by schematic code, and no
-                    // expression is applied to this call.
+                    // Equipment that is not cached yet is loaded into the session lists; its
+                    // schematic code is taken from them below.
                     if (_CM_EQ_MA == null)
                     {
                         ListEQ_ID.Add(EQ_ID);
@@ -1030,6 +1029,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     ListEQ_ID.Add(EQ_ID);
                     ManuaAddEQInfoToList(ListEQ_ID, UserId, CompanyID, MapID);
                 }
+                if (EQ_RN_ID == "" && _CM_EQ_MAList != null) EQ_RN_ID = _CM_EQ_MAList.Where(o => o.EQ_MA_NO_P == EQ_ID).Select(o => o.EQ_MA_RN).FirstOrDefault() ?? "";
                 //取出逻辑判断表达式
 
                 string strLogic = "";
@@ -1281,10 +1281,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 {
                     LK_EQ_ES _LK_EQ_ES = new LK_EQ_ES();
                     LK_EQ_TY_ST ES = new LK_EQ_TY_ST();
-                    // This lookup uses the equipment code, while the expression lookup above used
-                    // the schematic code.
+                    // Like the expression lookup above, this one uses the schematic code.
                     if (_LK_EQ_ESList != null && _LK_EQ_ESList.Count > 0)
-                        _LK_EQ_ES = _LK_EQ_ESList.Find(o => o.EQ_MA_NO_P == EQ_ID && o.EQ_FR_ST == EQ_FR_ST && o.EQ_TO_ST == EQ_TO_ST);
+                        _LK_EQ_ES = _LK_EQ_ESList.Find(o => o.EQ_MA_NO_P == EQ_RN_ID && o.EQ_FR_ST == EQ_FR_ST && o.EQ_TO_ST == EQ_TO_ST);
                     else
                         _LK_EQ_ES = null;
                     string EQ_TY_ID = "";

@@ -199,9 +199,13 @@ namespace BrateRex.Qx.OperTicket.Tests
                 new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C01", STRGROUP = "OperTicket", STROPTION = "X", STRVALUE = "1" });
                 Plant.Step("OP1", "A", 1, "QF1", "1", "1");
                 Plant.Step("OP1", "B", 2, "QS1", "1", "1");
+                // QF2 is in no step, its schematic code differs from its number, its type has no wording.
+                new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF2", EQ_MA_RN = "RN-QF2", COMPANY_ID = "C01", EQ_MA_DE = "2号开关", EQ_MA_TY = "PT", EQ_MA_EL_ST = 1 });
+                new LK_EQ_ES_Service().Add(new LK_EQ_ES { EQ_MA_NO_P = "RN-QF2", EQ_FR_ST = "1", EQ_TO_ST = "2", LOGIC = "QS1=2", OP_CMD_DE = "断开*", COMPANYID = "C01" });
                 var helper = new OPHelper();
                 helper.ManualInitData("C01", "OP1", "U001", "OP", "M1");
                 Assert.Equal(new[] { "QF1", "QS1" }, helper.GetListCM_EQ_MA("U001", "M1").Select(e => e.EQ_MA_NO_P));
+                Assert.Equal("设备【QS1】【1号刀闸】不在【检修】位置，不满足操作条件", helper.ManualLogicCheck("OP1", "QF2", "1", "2", "C01", "U001", "M1"));
                 Assert.Equal(2, helper.GetListLU_GN_ST("U001").Count);
                 Assert.Equal("X", helper.GetListT_OPTIONSCENTRAL("U001").Single().STROPTION);
 
@@ -209,6 +213,7 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("1", helper.GetCurrentEQState("QS1", "C01", "U001", "M1"));
                 Assert.Equal("", helper.ManualLogicCheck("OP1", "QS1", "1", "2", "C01", "U001", "M1"));
                 Assert.Equal("2", helper.GetCurrentEQState("QS1", "C01", "U001", "M1"));
+                Assert.Equal("", helper.ManualLogicCheck("OP1", "QF2", "1", "2", "C01", "U001", "M1"));
                 Assert.Equal("", helper.ManualLogicCheck("OP1", "QF1", "1", "2", "C01", "U001", "M1"));
                 Assert.Equal("2", helper.GetCurrentEQState("QF1", "C01", "U001", "M1"));
                 Assert.Equal(1, helper.ManuaSetEQState("QF1", "1", "U001", "M1", "C01"));
