@@ -1812,8 +1812,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                                 {
 
                                     LK_RA_HA newlkratpha = new LK_RA_HA();
-                                    // Uses the s_auto field, and draws the key under the logged-in
-                                    // user's company.
+                                    // Uses the s_auto field, and passes the logged-in user's
+                                    // company; the number is unique across companies.
                                     string guid = s_auto.GetRecNewID("Q_Root_LK_RA_HA", LoginInfo.CompanyCode);
                                     newlkratpha.RA_RA_NO = strRA_NO;
                                     newlkratpha.RA_HA_NO = lkratpha.RA_HA_NO;

@@ -2211,7 +2211,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         SA_PE_LI _SA_PE_LI_Model = new SA_PE_LI();
                         S_AutoCode s_auto = SC<S_AutoCode>.I;
                         // A new linked record draws its own number from the Q_Root_OP_PE_LI
-                        // counter for this company.
+                        // counter, shared by all companies.
                         _SA_PE_LI_Model.SD_ID = s_auto.GetRecNewID("Q_Root_OP_PE_LI", strCompanyID);
                         _SA_PE_LI_Model.SD_NO = _OPone.OP_OP_ID;
                         _SA_PE_LI_Model.SD_GZNO = _OPone.OP_OP_YX_ID;

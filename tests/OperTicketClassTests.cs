@@ -27,17 +27,18 @@ namespace BrateRex.Qx.OperTicket.Tests
                 new HA_HA_CT_Service().Add(new HA_HA_CT { HA_CT_NO = "CT1", HA_HA_NO = "H1", COMPANY_ID = "C01" });
                 new HA_HA_CT_Service().Add(new HA_HA_CT { HA_CT_NO = "CT2", HA_HA_NO = "H2", COMPANY_ID = "C01" });
                 new HA_HA_CT_Service().Add(new HA_HA_CT { HA_CT_NO = "CT3", HA_HA_NO = "H2", COMPANY_ID = "C01" });
+                // Company C02 uses the same numbers.
+                new LU_HA_GP_Service().Add(new LU_HA_GP { HA_GP_NO = "G1", COMPANY_ID = "C02" });
+                new HA_HA_HA_Service().Add(new HA_HA_HA { HA_HA_NO = "H1", HA_GP_NO = "G1", COMPANY_ID = "C02" });
+                new HA_HA_CT_Service().Add(new HA_HA_CT { HA_CT_NO = "CT1", HA_HA_NO = "H1", COMPANY_ID = "C02" });
 
                 var helper = new OperTicketClass();
                 Assert.Equal("", helper.DeleteCT("CT3", "C01"));
-                Assert.Equal(new[] { "CT1", "CT2" }, System.Linq.Enumerable.Select(new HA_HA_CT_Service().GetList(o => true), o => o.HA_CT_NO));
+                Assert.Equal(new[] { "CT1", "CT2", "CT1" }, System.Linq.Enumerable.Select(new HA_HA_CT_Service().GetList(o => true), o => o.HA_CT_NO));
                 Assert.Equal("", helper.DeleteTY("G1", "C01"));
-                Assert.Null(new LU_HA_GP_Service().GetOne(o => o.HA_GP_NO == "G1"));
-                Assert.Null(new HA_HA_HA_Service().GetOne(o => o.HA_HA_NO == "H1"));
-                Assert.Null(new HA_HA_CT_Service().GetOne(o => o.HA_CT_NO == "CT1"));
                 Assert.Equal("", helper.DeleteHA("H2", "C01"));
-                Assert.Equal(0, new HA_HA_CT_Service().GetCount(o => true));
-                Assert.Equal(0, new HA_HA_HA_Service().GetCount(o => true));
+                Assert.Equal(0, new LU_HA_GP_Service().GetCount(o => o.COMPANY_ID == "C01") + new HA_HA_HA_Service().GetCount(o => o.COMPANY_ID == "C01") + new HA_HA_CT_Service().GetCount(o => o.COMPANY_ID == "C01"));
+                Assert.Equal("G1|H1|CT1", new LU_HA_GP_Service().GetOne(o => o.COMPANY_ID == "C02").HA_GP_NO + "|" + new HA_HA_HA_Service().GetOne(o => o.COMPANY_ID == "C02").HA_HA_NO + "|" + new HA_HA_CT_Service().GetOne(o => o.COMPANY_ID == "C02").HA_CT_NO);
             });
         }
 
@@ -99,21 +100,27 @@ namespace BrateRex.Qx.OperTicket.Tests
                 new LK_RA_ST_Service().Add(new LK_RA_ST { RA_RA_NO = "RA1", WK_ST_NO = 1, WK_ST_DE = "停电" });
                 new LK_RA_ST_Service().Add(new LK_RA_ST { RA_RA_NO = "RA2", WK_ST_NO = 1, WK_ST_DE = "旧步骤" });
                 new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA1", RA_ST_NO = "1", RA_HA_NO = "H1", RA_HA_HA_NO = "G1", RA_HA_DE = "触电" });
-                new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA2", RA_ST_NO = "1", RA_HA_NO = "H0", RA_HA_HA_NO = "G0", RA_HA_DE = "旧危害" });
-                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G1", RA_HA_CT_NO = "C1", RA_HA_CT_DE = "验电" });
-                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G0", RA_HA_CT_NO = "C0", RA_HA_CT_DE = "旧措施" });
+                new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA2", RA_ST_NO = "1", RA_HA_NO = "H1", RA_HA_HA_NO = "G0", RA_HA_DE = "旧危害" });
+                new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA2", RA_ST_NO = "2", RA_HA_NO = "H1", RA_HA_HA_NO = "G2", RA_HA_DE = "步骤2危害" });
+                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G1", RA_HA_CT_NO = "C1", RA_HA_NO = "H1", RA_HA_CT_DE = "验电" });
+                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G0", RA_HA_CT_NO = "C1", RA_HA_NO = "H1", RA_HA_CT_DE = "旧措施" });
+                // A third JSA holds the same library hazard and control.
+                new LK_RA_HA_Service().Add(new LK_RA_HA { RA_RA_NO = "RA3", RA_ST_NO = "1", RA_HA_NO = "H1", RA_HA_HA_NO = "G3", RA_HA_DE = "触电" });
+                new LK_RA_CT_Service().Add(new LK_RA_CT { RA_HA_HA_NO = "G3", RA_HA_CT_NO = "C1", RA_HA_NO = "H1", RA_HA_CT_DE = "验电" });
 
                 Assert.Equal("", new OperTicketClass().UpdateRANewRiskAssess("RA1", "C01", "RA2"));
                 RA_RA_RA target = new RA_RA_RA_Service().GetOne(o => o.RA_RA_NO_P == "RA2");
                 Assert.Equal("源分析|高|U001", target.RA_RA_DE + "|" + target.RA_RA_FX_DJ + "|" + target.RA_RA_CR_ID);
                 Assert.Equal("QF1", new LK_RA_EQ_Service().GetList(o => o.RA_EQ_RA_ID == "RA2").Single().RA_EQ_EQ_ID);
                 Assert.Equal("停电", new LK_RA_ST_Service().GetList(o => o.RA_RA_NO == "RA2").Single().WK_ST_DE);
-                LK_RA_HA hazard = new LK_RA_HA_Service().GetList(o => o.RA_RA_NO == "RA2").Single();
+                LK_RA_HA hazard = new LK_RA_HA_Service().GetList(o => o.RA_RA_NO == "RA2" && o.RA_ST_NO == "1").Single();
                 Assert.Equal("触电", hazard.RA_HA_DE);
                 Assert.NotEqual("G1", hazard.RA_HA_HA_NO);
                 Assert.Equal("验电", new LK_RA_CT_Service().GetList(o => o.RA_HA_HA_NO == hazard.RA_HA_HA_NO).Single().RA_HA_CT_DE);
                 Assert.Null(new LK_RA_CT_Service().GetOne(o => o.RA_HA_HA_NO == "G0"));
                 Assert.Equal(1, new LK_RA_HA_Service().GetCount(o => o.RA_RA_NO == "RA1"));
+                Assert.Equal("步骤2危害", new LK_RA_HA_Service().GetOne(o => o.RA_RA_NO == "RA2" && o.RA_ST_NO == "2").RA_HA_DE);
+                Assert.Equal(1, new LK_RA_CT_Service().GetCount(o => o.RA_HA_HA_NO == "G3"));
             });
         }
 
@@ -288,6 +295,11 @@ namespace BrateRex.Qx.OperTicket.Tests
                 OA_WORKFLOWINSTANCE flow = new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == copy.OP_OP_ID);
                 Assert.Equal("PE_OperTicket|1|U001|任务", flow.ENTITY_ID + "|" + flow.NODE_ID + "|" + flow.STARTER + "|" + flow.TITLE);
                 Assert.StartsWith("N|复制操作票失败：", new OperTicketClass().GetCopyOperTicket("OP9", "C01"));
+                // The same in company C02: its own number and its own workflow instance.
+                new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP2", COMPANY_ID = "C02", OP_OP_NM = "乙任务" });
+                string[] other = new OperTicketClass().GetCopyOperTicket("OP2", "C02").Split('|');
+                Assert.NotEqual(result[1], other[1]);
+                Assert.Equal("C02|乙任务", new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == other[1]).COMPANY_ID + "|" + new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == other[1]).OP_OP_NM);
             });
         }
 

@@ -228,6 +228,10 @@ namespace BrateRex.Qx.OperTicket.Tests
 
                 new SA_SA_IC_Service().Add(new SA_SA_IC { SA_IC_NO_P = "IC1", COMPANY_ID = "C01", SA_IC_ST = 3 });
                 new LK_IC_IS_Service("C01").Add(new LK_IC_IS { IC_IS_IC_NO = "IC1", IC_IS_PO_NO = "QS1", IC_FR_ST = "1", IC_IS_ST = "1" });
+                // Company C02's card on the same equipment number is none of this ticket's business.
+                new SA_SA_IC_Service().Add(new SA_SA_IC { SA_IC_NO_P = "IC2", COMPANY_ID = "C02", SA_IC_ST = 3 });
+                new LK_IC_IS_Service("C02").Add(new LK_IC_IS { IC_IS_IC_NO = "IC2", IC_IS_PO_NO = "QS1", IC_FR_ST = "1", IC_IS_ST = "1" });
+                new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { COMPANYID = "C02", STRGROUP = "OperTicket", STROPTION = "OP_Phone_ICST2", STRVALUE = "3" });
                 Assert.Equal("", wf.OP_Before_Download("OP1", "C01"));
                 Option("OP_Phone_ICST2", "3");
                 Assert.Equal("指令A,“A”,目标状态：检修，隔离点IC1，原始状态：运行，不一致；", wf.OP_Before_Download("OP1", "C01"));
@@ -333,7 +337,7 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Oracle.StandIn.OracleDatabase.Execute("INSERT INTO lu_retype (ty_no, ty_unit) VALUES ('T1', '02')");
                 Oracle.StandIn.OracleDatabase.Execute("INSERT INTO lu_retype (ty_no, ty_unit) VALUES ('T9', '09')");
                 foreach (string shift in new[] { "S07", "S09", "S08" })
-                    Oracle.StandIn.OracleDatabase.Execute("INSERT INTO c_shiftinfo (si_code, si_retype) VALUES ('" + shift + "', 'T1')");
+                    Oracle.StandIn.OracleDatabase.Execute("INSERT INTO c_shiftinfo (si_code, si_retype) VALUES (@p0, 'T1')", shift);
                 new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF1", COMPANY_ID = "C01", EQ_MA_DE = "1号开关" });
                 new OP_OP_TK_Service().Add(new OP_OP_TK { OP_OP_ID = "OP1", COMPANY_ID = "C01", OP_OP_NM = "张三's 任务", OP_EQ_NO = "QF1", OP_OP_JZ = "2" });
                 var wf = new OperTicketWFMethods();

@@ -7,20 +7,20 @@ namespace BrateRex.Qx.JSA.Domain
     {
         [Key] public string HA_CT_NO { get; set; }
         public string HA_HA_NO { get; set; }
-        public string COMPANY_ID { get; set; }
+        [Key] public string COMPANY_ID { get; set; }
     }
 
     public class HA_HA_HA
     {
         [Key] public string HA_HA_NO { get; set; }
         public string HA_GP_NO { get; set; }
-        public string COMPANY_ID { get; set; }
+        [Key] public string COMPANY_ID { get; set; }
     }
 
     public class LU_HA_GP
     {
         [Key] public string HA_GP_NO { get; set; }
-        public string COMPANY_ID { get; set; }
+        [Key] public string COMPANY_ID { get; set; }
     }
 
     public class RA_RA_RA
@@ -111,10 +111,10 @@ namespace BrateRex.Qx.JSA.Domain
 
     public class LK_RA_HA
     {
-        [Key] public string RA_RA_NO { get; set; }
+        public string RA_RA_NO { get; set; }
         public string RA_ST_NO { get; set; }
-        public string RA_HA_HA_NO { get; set; }
-        [Key] public string RA_HA_NO { get; set; }
+        [Key] public string RA_HA_HA_NO { get; set; }
+        public string RA_HA_NO { get; set; }
         public string RA_HA_DE { get; set; }
         public string RA_HA_FX { get; set; }
         public int? RA_HA_LH_INO { get; set; }
@@ -128,10 +128,10 @@ namespace BrateRex.Qx.JSA.Domain
 
     public class LK_RA_TP_HA
     {
-        [Key] public string RA_TP_RA_NO { get; set; }
+        public string RA_TP_RA_NO { get; set; }
         public string RA_TP_ST_NO { get; set; }
-        public string RA_TP_HA_HA_NO { get; set; }
-        [Key] public string RA_TP_HA_NO { get; set; }
+        [Key] public string RA_TP_HA_HA_NO { get; set; }
+        public string RA_TP_HA_NO { get; set; }
         public string RA_TP_HA_DE { get; set; }
         public string RA_TP_HA_FX { get; set; }
         public int? RA_TP_HA_LH_INO { get; set; }
@@ -145,23 +145,23 @@ namespace BrateRex.Qx.JSA.Domain
 
     public class LK_RA_CT
     {
-        public string RA_HA_HA_NO { get; set; }
+        [Key] public string RA_HA_HA_NO { get; set; }
         [Key] public string RA_HA_CT_NO { get; set; }
         public string RA_HA_CT_DE { get; set; }
         public string RA_CT_SD_TY { get; set; }
         public string RA_CT_SD_SUBTY { get; set; }
-        [Key] public string RA_HA_NO { get; set; }
+        public string RA_HA_NO { get; set; }
         public int? RA_HA_CT_OR { get; set; }
     }
 
     public class LK_RA_TP_CT
     {
-        public string RA_TP_HA_HA_NO { get; set; }
+        [Key] public string RA_TP_HA_HA_NO { get; set; }
         [Key] public string RA_TP_HA_CT_NO { get; set; }
         public string RA_TP_HA_CT_DE { get; set; }
         public string RA_TP_CT_SD_TY { get; set; }
         public string RA_TP_CT_SD_SUBTY { get; set; }
-        [Key] public string RA_TP_HA_NO { get; set; }
+        public string RA_TP_HA_NO { get; set; }
         public int? RA_TP_HA_CT_OR { get; set; }
     }
 

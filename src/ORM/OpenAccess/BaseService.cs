@@ -96,7 +96,7 @@ namespace BrateRex.Qx.ORM.OpenAccess
             return "@p" + (args.Count - 1);
         }
 
-        public IList<T> GetList(Expression<Func<T, bool>> where)
+        public virtual IList<T> GetList(Expression<Func<T, bool>> where)
         {
             EnsureTable();
             Func<T, bool> test = where.Compile();
