@@ -159,7 +159,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
 
             IList<LU_GN_ST> lstEQ_STs = GetEQ_ST_ListByTy(strTyID, strEntityID, strCompanyID);
 
-            if (lstEQ_STs.FirstOrDefault() != null)
+            if (lstEQ_STs != null && lstEQ_STs.FirstOrDefault() != null)
             {
                 radCmb.DataSource = lstEQ_STs;
                 radCmb.DataTextField = "GN_ST_DE";
@@ -1460,14 +1460,14 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         {
                             // Replays the existing steps in the order returned. Each device's
                             // cached state becomes the target of its last step, so new steps are
-                            // checked from the state the ticket already leads to. A non-numeric
-                            // EQ_TO_ST throws and ends the load.
+                            // checked from the state the ticket already leads to. A step whose
+                            // EQ_TO_ST is not a number leaves the cached state as it is.
                             foreach (LK_OP_CMD _LK_OP_CMD in ListOP_CMD)
                             {
                                 CM_EQ_MA FindEQ = _CM_EQ_MAList.Find(o => o.EQ_MA_NO_P == _LK_OP_CMD.EQ_MA_NO_P);
-                                if (FindEQ != null)
+                                if (FindEQ != null && int.TryParse(_LK_OP_CMD.EQ_TO_ST, out int intToST))
                                 {
-                                    FindEQ.EQ_MA_EL_ST = int.Parse(_LK_OP_CMD.EQ_TO_ST);
+                                    FindEQ.EQ_MA_EL_ST = intToST;
                                 }
                             }
                         }
@@ -1479,9 +1479,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                             foreach (LK_TP_CMD _LK_TP_CMD in ListTP_CMD)
                             {
                                 CM_EQ_MA FindEQ = _CM_EQ_MAList.Find(o => o.EQ_MA_NO_P == _LK_TP_CMD.EQ_MA_NO_P);
-                                if (FindEQ != null)
+                                if (FindEQ != null && int.TryParse(_LK_TP_CMD.EQ_TO_ST, out int intToST))
                                 {
-                                    FindEQ.EQ_MA_EL_ST = int.Parse(_LK_TP_CMD.EQ_TO_ST);
+                                    FindEQ.EQ_MA_EL_ST = intToST;
                                 }
                             }
                         }
@@ -1856,8 +1856,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     }
                 }
                 List<LK_EQ_TY_ST> addEQ_TYList = _LK_EQ_TY_ST_Service.GetList(o => EQ_TY_ID_List.Contains(o.TY_ST_TY_ID)).ToList();
-                // Unlike ManualInitData, this rule load is not limited to one company.
-                List<LK_EQ_ES> addEQList = _LK_EQ_ES_Service.GetList(o => EQ_RN_ID_List.Contains(o.EQ_MA_NO_P)).ToList();
+                List<LK_EQ_ES> addEQList = _LK_EQ_ES_Service.GetList(o => EQ_RN_ID_List.Contains(o.EQ_MA_NO_P) && o.COMPANYID == CompanyID).ToList();
                 if (addEQ_TYList != null)
                 {
                     for (int i = 0; i < addEQ_TYList.Count; i++)
@@ -2411,7 +2410,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                             EQ_MA_ID_List.Add(item.EQ_MA_NO_P);
 
                             //检查设备当前状态与目标状态是否一致
-                            CM_EQ_MA FindEQ = listEQ.Find(o => o.EQ_MA_NO_P == item.EQ_MA_NO_P);
+                            CM_EQ_MA FindEQ = listEQ.Find(o => o.EQ_MA_NO_P == item.EQ_MA_NO_P && o.COMPANY_ID == item.COMPANY_ID);
                             if (FindEQ != null)
                             {
                                 //检查设备是否投运
@@ -2500,9 +2499,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 for (int t = 0; t < Onedt.Rows.Count; t++)
                 {
                     string strTpCode = Onedt.Rows[t]["操作票流水号"] as string;
-                    string dt1 = Onedt.Rows[t]["操作票类型"] as string;//类型
+                    string dt1 = "" + Onedt.Rows[t]["操作票类型"];//类型
                     string dt2 = Onedt.Rows[t]["操作任务名称"] as string;//名称
-                    string dt3 = Onedt.Rows[t]["专业"] as string;//专业
+                    string dt3 = "" + Onedt.Rows[t]["专业"];//专业
                     string dt4 = Onedt.Rows[t]["指令顺序"] as string;//顺序
                     int dtOrd4 = 1;
                     // When the text is not a number, TryParse sets dtOrd4 to 0, not 1. Its result
@@ -2651,6 +2650,10 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         if (!string.IsNullOrEmpty(dt22))
                         {
                             NEW_OP_TP_TK.TP_OP_AP_DT = Convert.ToDateTime(dt22);
+                        }
+                        if (!string.IsNullOrEmpty(dt23))
+                        {
+                            NEW_OP_TP_TK.TP_OP_RD_DT = Convert.ToDateTime(dt23);
                         }
                         NEW_OP_TP_TK.TP_OP_VE_NO = dt24;
                         _OP_TP_TK_Service.Update(NEW_OP_TP_TK, true);

@@ -201,6 +201,8 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Plant.Step("OP1", "B", 2, "QS1", "1", "1");
                 // QF2 is in no step, its schematic code differs from its number, its type has no wording.
                 new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF2", EQ_MA_RN = "RN-QF2", COMPANY_ID = "C01", EQ_MA_DE = "2号开关", EQ_MA_TY = "PT", EQ_MA_EL_ST = 1 });
+                // C02's rule on the same schematic code has no logic and stays out of C01's cache.
+                new LK_EQ_ES_Service().Add(new LK_EQ_ES { EQ_MA_NO_P = "RN-QF2", EQ_FR_ST = "1", EQ_TO_ST = "2", OP_CMD_DE = "断开*", COMPANYID = "C02" });
                 new LK_EQ_ES_Service().Add(new LK_EQ_ES { EQ_MA_NO_P = "RN-QF2", EQ_FR_ST = "1", EQ_TO_ST = "2", LOGIC = "QS1=2", OP_CMD_DE = "断开*", COMPANYID = "C01" });
                 var helper = new OPHelper();
                 helper.ManualInitData("C01", "OP1", "U001", "OP", "M1");
@@ -228,6 +230,8 @@ namespace BrateRex.Qx.OperTicket.Tests
         {
             Site.Run(() =>
             {
+                // C02's QF1 stands in 检修; C01's steps are checked against C01's QF1 alone.
+                new CM_EQ_MA_Service().Add(new CM_EQ_MA { EQ_MA_NO_P = "QF1", COMPANY_ID = "C02", EQ_MA_DE = "1号开关", EQ_MA_EL_ST = 2 });
                 Plant.Seed();
                 var steps = new System.Collections.Generic.List<LK_OP_CMD>
                 {
@@ -328,7 +332,7 @@ namespace BrateRex.Qx.OperTicket.Tests
                 var steps = Table("操作票流水号", "操作票类型", "操作任务名称", "专业", "指令顺序", "操作指令描述", "是否为操作指令", "设备编码", "操作动作", "初始状态", "目标状态",
                     "备注", "机组", "类别", "是否关键步骤", "编写人", "初审人", "审核人", "批准人", "编写时间", "初审时间", "批准时间", "审核时间", "版本号");
                 steps.Rows.Add("TP1", "倒闸", "1号开关停电", "电气", "1", "拉开QS1", "是", "QS1", "拉开", "运行", "检修", "", "2号", "典型", "是", "李四", "", "李四", "", "2026-12-01", "", "", "", "V1");
-                steps.Rows.Add("TP1", "倒闸", "1号开关停电", "电气", "2", "检查QS1", "否", "QS1", "", "", "", "", "2号", "典型", "否", "", "", "", "", "", "", "", "", "V1");
+                steps.Rows.Add("TP1", System.DBNull.Value, "1号开关停电", System.DBNull.Value, "2", "检查QS1", "否", "QS1", "", "", "", "", "2号", "典型", "否", "", "", "", "", "", "", "", "", "V1");
                 steps.Rows.Add("TP2", "未知类型", "查不到的模板", "未知专业", "1", "步骤", "是", "QF1", "未知动作", "未知状态", "检修", "", "9号", "未知", "否", "", "", "", "", "", "", "", "", "V1");
                 var risks = Table("操作票流水号", "主要操作风险");
                 risks.Rows.Add("TP1", "误拉刀闸");
