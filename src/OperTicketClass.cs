@@ -441,7 +441,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 string newRaNo = s_auto.GetRecNewID("Q_Root_RA_TP_RA", LoginInfo.CompanyCode);
                 strCode = newRaNo;
                 RA_RA_RA entity = _RA_RA_RA_Service.GetOne(o => o.RA_RA_NO_P == raNo && o.COMPANY_ID == strCompanyID);
-                // If no source assessment matches, no rows are written and "" is returned.
+                // If no source assessment matches, no rows are written, strCode is emptied and ""
+                // is returned.
+                if (entity == null) strCode = string.Empty;
                 if (entity != null)
                 {
                     RA_TP_RA newRA_TP_RA = new RA_TP_RA();
@@ -575,10 +577,11 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             try
             {
                 // As with the template copy, the number is issued before the source lookup, and an
-                // unmatched source writes nothing.
+                // unmatched source writes nothing and empties strCode.
                 string newRaNo = s_auto.GetRecNewID("Q_Root_RA_RA_RA", LoginInfo.CompanyCode);
                 strCode = newRaNo;
                 RA_TP_RA entity = _RA_TP_RA_Service.GetOne(o => o.RA_TP_NO_P == raNo && o.COMPANY_ID == strCompanyID);
+                if (entity == null) strCode = string.Empty;
                 if (entity != null)
                 {
                     RA_RA_RA newRA_RA_RA = new RA_RA_RA();
@@ -722,6 +725,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 string newRaNo = s_auto.GetRecNewID("Q_Root_RA_RA_RA", LoginInfo.CompanyCode);
                 strCode = newRaNo;
                 RA_RA_RA entity = _RA_RA_RA_Service.GetOne(o => o.RA_RA_NO_P == raNo && o.COMPANY_ID == strCompanyID);
+                if (entity == null) strCode = string.Empty;
                 if (entity != null)
                 {
                     RA_RA_RA newRA_RA_RA = new RA_RA_RA();
@@ -971,7 +975,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
         /// <param name="strOP_ID">编制号</param>
         /// <param name="strCompanyID">公司ID</param>
         /// <returns>执行结果</returns>
-        public string HA_ChangeToTemplate(string strOP_ID, string strCompanyID)
+        public string HA_ChangeToTemplate(string strOP_ID, string NewTP_ID, string strCompanyID)
         {
             string strMessage = string.Empty;
             try
@@ -985,7 +989,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     {
                         LK_OP_TP_HA LK_OP_HA_new = new LK_OP_TP_HA();
                         LK_OP_HA_new.OP_HA_RE_ID = s_auto.GetRecNewID("Q_Root_LK_OP_TP_HA", strCompanyID);
-                        LK_OP_HA_new.OP_HA_OP_ID = strOP_ID;
+                        LK_OP_HA_new.OP_HA_OP_ID = NewTP_ID;
                         LK_OP_HA_new.OP_HA_HA_ID = item.OP_HA_HA_ID;
                         LK_OP_HA_new.OP_HA_HA_DE = item.OP_HA_HA_DE;
                         LK_OP_HA_new.OP_HA_CT_ID = item.OP_HA_CT_ID;
@@ -994,7 +998,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     }
                     if (LK_OP_TP_HA_list != null)
                         _LK_OP_TP_HA_Service.Add(LK_OP_TP_HA_list);
-                    _LK_OP_HA_Service.Delete(LK_OP_HA_one);
                 }
             }
             catch (Exception ex)
@@ -1228,6 +1231,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                                 lk_op_cmd_new.COMPANY_ID = strCompanyID;
                                 newLkOpCmdList.Add(lk_op_cmd_new);
                             }
+                            // A step that was not added gets no hazard links.
+                            if (string.IsNullOrEmpty(strCommandID)) continue;
                             //安措
 
                             IList<LK_TCMD_HA> lktcmdhaList = _LK_TCMD_HA_Service.GetList(o => o.TCMD_CMD_ID == _lk_tp_cmd_One.TP_CMD_ID);
@@ -1486,19 +1491,21 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                             string strCommandID = string.Empty;
                             // Step creation, checks and the new ID (through ref strCommandID) are
                             // left to OPHelper.
-                            strMessage = opHelperClass.AddCommandToOperTicket(ref strCommandID, strOP_OP_ID, strCompanyID, EQ_MA_NO_P, CMD_VB_ID, EQ_FR_ST, EQ_TO_ST, EQ_TO_ST_DESC, HI_CMD_DE, ISTEMP, IS_DATE, TP_CMD_IS, HI_CMD_RE, 0, null, null);
+                            string strCmdMessage = opHelperClass.AddCommandToOperTicket(ref strCommandID, strOP_OP_ID, strCompanyID, EQ_MA_NO_P, CMD_VB_ID, EQ_FR_ST, EQ_TO_ST, EQ_TO_ST_DESC, HI_CMD_DE, ISTEMP, IS_DATE, TP_CMD_IS, HI_CMD_RE, 0, null, null);
 
-                            if (!string.IsNullOrEmpty(strMessage))
+                            if (!string.IsNullOrEmpty(strCmdMessage))
                             {
                                 // The method stops only when "Error" appears after the first
-                                // character of the message. Any other message is treated as a
+                                // character of the message. Any other message is collected as a
                                 // warning and the loop goes on.
-                                if (strMessage.IndexOf("Error") > 0)
+                                if (strCmdMessage.IndexOf("Error") > 0)
                                 {
-                                    return strMessage;
+                                    return strCmdMessage;
                                 }
-                                strMessage = strMessage + "\n";
+                                strMessage = strMessage + strCmdMessage + "\n";
                             }
+                            // A step that was not added gets no hazard links.
+                            if (string.IsNullOrEmpty(strCommandID)) continue;
 
                             //安措
                             IList<LK_HCMD_HA> lkhciHaList = _LK_HCMD_HA_Service.GetList(o => o.HCMD_CMD_ID == _lk_hi_cmd_One.HI_CMD_ID);
@@ -1640,8 +1647,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                                 lk_op_cmd_new.COMPANY_ID = strCompanyID;
                                 newLkOpCmdList.Add(lk_op_cmd_new);
                             }
+                            // A step that was not added gets no hazard links.
+                            if (string.IsNullOrEmpty(strCommandID)) continue;
 
-                           
                             // The source's live hazard links are copied and re-pointed to the new
                             // step. The source's own links stay.
                             IList<LK_OCMD_HA> LkOcmdhaList = _LK_OCMD_HA_Service.GetList(o => o.OCMD_CMD_ID == _lk_hi_cmd_One.OP_CMD_ID);
@@ -2496,7 +2504,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                             strMessage = AddNewRiskAssess(OP_TP_TK_New.TP_RA_NO_P, strCompanyID, out strRECOde);
                             if (!string.IsNullOrEmpty(strMessage))
                             {
-                                return strMessage;
+                                return "N|" + strMessage;
                             }
                         }
                         OP_OP_TK_new.OP_RA_NO_P = strRECOde;
@@ -2539,6 +2547,10 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                                 var resultMsg = WFHelper.AutoApproveWorkFlow("PE_OperTicket", strCode, "1", ApproveUser, LoginInfo.UserId, LoginInfo.UserName, LoginInfo.UserId, LoginInfo.UserName, strCompanyID, strWF_VE, 1);
                             }
                         }
+                    }
+                    else
+                    {
+                        return "N|" + GetGlobalResourceObject("OperTicketClass.cs", "OTC_CanNotObtain") as string;
                     }
 
                     #region 命令复制
@@ -2599,21 +2611,23 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
 
                             string strCommandID = string.Empty;
                             string IMG = _lk_tp_cmd_One.TP_CMD_IMG;
-                            strMessage = opHelperClass.AddCommandToOperTicket(ref strCommandID, strCode, strCompanyID, EQ_MA_NO_P, CMD_VB_ID, EQ_FR_ST, EQ_TO_ST, EQ_TO_ST_DESC, newStr, ISTEMP, IS_DATE, TP_CMD_IS, TP_CMD_RE, TP_CMD_IS_KEY, TP_CMD_ST_ID, IMG);
+                            string strCmdMessage = opHelperClass.AddCommandToOperTicket(ref strCommandID, strCode, strCompanyID, EQ_MA_NO_P, CMD_VB_ID, EQ_FR_ST, EQ_TO_ST, EQ_TO_ST_DESC, newStr, ISTEMP, IS_DATE, TP_CMD_IS, TP_CMD_RE, TP_CMD_IS_KEY, TP_CMD_ST_ID, IMG);
 
                             //安措
 
-                            if (!string.IsNullOrEmpty(strMessage))
+                            if (!string.IsNullOrEmpty(strCmdMessage))
                             {
                                 // As in CopyFromHistory, the method stops only when "Error"
-                                // appears after the first character. Other messages are kept as
-                                // warnings.
-                                if (strMessage.IndexOf("Error") > 0)
+                                // appears after the first character. Other messages are collected
+                                // as warnings.
+                                if (strCmdMessage.IndexOf("Error") > 0)
                                 {
-                                    return strMessage;
+                                    return "N|" + strCmdMessage;
                                 }
-                                strMessage = strMessage + "\n";
+                                strMessage = strMessage + strCmdMessage + "\n";
                             }
+                            // A step that was not added gets no hazard links.
+                            if (string.IsNullOrEmpty(strCommandID)) continue;
                             // The template hazard links are re-pointed to the ID that
                             // AddCommandToOperTicket returned.
                             IList<LK_TCMD_HA> lktcmdhaList = _LK_TCMD_HA_Service.GetList(o => o.TCMD_CMD_ID == _lk_tp_cmd_One.TP_CMD_ID);
@@ -2632,14 +2646,17 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         }
                         if (!string.IsNullOrEmpty(strMessage))
                         {
-                            return GetGlobalResourceObject("OperTicketClass.cs", "OTC_CanNotAdd") as string + strMessage;
+                            return "N|" + GetGlobalResourceObject("OperTicketClass.cs", "OTC_CanNotAdd") as string + strMessage;
                         }
                     }
-                    // The results of the remark and reminder copies are not checked, so a failure
-                    // there still returns "Y|".
-                    SE_DeleteThenCopyFromTemplate(strCode, strTP_OP_ID, strCompanyID);
+                    // A failure of the remark or reminder copy is returned as "N|" and its text.
+                    strMessage = SE_DeleteThenCopyFromTemplate(strCode, strTP_OP_ID, strCompanyID);
+                    if (!string.IsNullOrEmpty(strMessage))
+                        return "N|" + strMessage;
 
-                    TE_DeleteThenCopyFromTemplate(strCode, strTP_OP_ID, strCompanyID);
+                    strMessage = TE_DeleteThenCopyFromTemplate(strCode, strTP_OP_ID, strCompanyID);
+                    if (!string.IsNullOrEmpty(strMessage))
+                        return "N|" + strMessage;
 
 
                     #endregion

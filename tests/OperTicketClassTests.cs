@@ -152,6 +152,10 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("历史提示", new LK_OP_TE_Service().GetList(o => o.OP_TE_OP_ID == "OP1").Single().OP_TE_SE_DE);
                 Assert.Equal("历史危险点", new LK_OP_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
                 Assert.Equal("未获取到模板、历史票或源操作票的编号", helper.CopyFromHistory("", "OP1", "C01", "PE_Equipment"));
+                // A refused step is reported even when a later step is added.
+                new LK_ES_ES_Service().Add(new LK_ES_ES { EQ_MA_NO_P = "QF1", STATE_ID = 2, BS_GROUP = "1", EQ_MA_NO_P2 = "QS2", STATE_ID2 = 2, ES_OP_DE = "拉开QS2" });
+                new LK_HI_CMD_Service().Add(new LK_HI_CMD { HI_OP_ID = "HI1", HI_CMD_ID = "H-C", HI_CMD_DE = "拉开QS2", EQ_MA_NO_P = "QS2", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 3, OP_CMD_IS = 1 });
+                Assert.Equal("以下操作步骤未能添加：★检修【QF1】，须先有以下操作步骤：【拉开QS2】\n\n", helper.CopyFromHistory("HI1", "OP1", "C01", "PE_Equipment"));
             });
         }
 
@@ -196,16 +200,17 @@ namespace BrateRex.Qx.OperTicket.Tests
                 new LK_OP_HA_Service().Add(new LK_OP_HA { OP_HA_RE_ID = "HA1", OP_HA_OP_ID = "OP1", OP_HA_HA_DE = "触电" });
                 var helper = new OperTicketClass();
                 Assert.Equal("", helper.OP_ChangeToTemplate("OP1", new System.Collections.Generic.List<string>(), "U001"));
-                Assert.Equal("", helper.HA_ChangeToTemplate("OP1", "C01"));
-
                 OP_TP_TK template = new OP_TP_TK_Service().GetOne(o => o.FR_OP_ID == "OP1");
+                Assert.Equal("", helper.HA_ChangeToTemplate("OP1", template.TP_OP_ID, "C01"));
+
                 Assert.Equal("任务|U001|1", template.TP_OP_NM + "|" + template.TP_RA_ID + "|" + template.OP_OH_IS);
                 LK_TP_CMD step = new LK_TP_CMD_Service().GetList(o => o.TP_OP_ID == template.TP_OP_ID).Single();
                 Assert.Equal("A|QF1", step.TP_CMD_DE + "|" + step.EQ_MA_NO_P);
                 Assert.Equal("HZ1", new LK_TCMD_HA_Service().GetList(o => o.TCMD_CMD_ID == step.TP_CMD_ID).Single().TCMD_HA_ID);
                 Assert.Equal("备注", new LK_OP_TP_SE_Service().GetList(o => o.TP_SE_OP_ID == template.TP_OP_ID).Single().TP_SE_SE_DE);
                 Assert.Equal("提示", new LK_OP_TP_TE_Service().GetList(o => o.TP_TE_OP_ID == template.TP_OP_ID).Single().TP_TE_SE_DE);
-                Assert.Equal("触电", new LK_OP_TP_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
+                Assert.Equal("触电", new LK_OP_TP_HA_Service().GetList(o => o.OP_HA_OP_ID == template.TP_OP_ID).Single().OP_HA_HA_DE);
+                Assert.Equal("触电", new LK_OP_HA_Service().GetList(o => o.OP_HA_OP_ID == "OP1").Single().OP_HA_HA_DE);
                 Assert.Equal("停电作业分析", new RA_TP_RA_Service().GetOne(o => o.RA_TP_NO_P == template.TP_RA_NO_P).RA_TP_DE);
                 Assert.NotNull(new OP_OP_TK_Service().GetOne(o => o.OP_OP_ID == "OP1"));
             });
@@ -309,6 +314,11 @@ namespace BrateRex.Qx.OperTicket.Tests
             new OP_TP_TK_Service().Add(new OP_TP_TK { TP_OP_ID = "TP1", TP_OP_NM = "停电操作", TP_TY_ID = "R", COMPANY_ID = "C01", TP_EQ_NO = "QF1", OP_OH_IS = 1 });
             new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T-A", TP_OP_ID = "TP1", TP_CMD_DE = "拉开XXX隔离刀闸", EQ_MA_NO_P = "QS1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 1, OP_CMD_IS = 1 });
             new SA_IS_PO_Service().Add(new SA_IS_PO { IS_PO_NO_P = "ISO1", COMPANY_ID = "C01", IS_PO_DE = "1号炉" });
+            // TP2: its first step is refused, since QF1 may go to 检修 only after QS2; its second step passes.
+            new LK_ES_ES_Service().Add(new LK_ES_ES { EQ_MA_NO_P = "QF1", STATE_ID = 2, BS_GROUP = "1", EQ_MA_NO_P2 = "QS2", STATE_ID2 = 2, ES_OP_DE = "拉开QS2" });
+            new OP_TP_TK_Service().Add(new OP_TP_TK { TP_OP_ID = "TP2", TP_OP_NM = "顺序有误", COMPANY_ID = "C01" });
+            new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T-1", TP_OP_ID = "TP2", TP_CMD_DE = "断开QF1", EQ_MA_NO_P = "QF1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 1, OP_CMD_IS = 1 });
+            new LK_TP_CMD_Service().Add(new LK_TP_CMD { TP_CMD_ID = "T-2", TP_OP_ID = "TP2", TP_CMD_DE = "拉开QS1", EQ_MA_NO_P = "QS1", EQ_FR_ST = "1", EQ_TO_ST = "2", CMD_ORDER = 2, OP_CMD_IS = 1 });
         }
 
         [Fact]
@@ -340,6 +350,8 @@ namespace BrateRex.Qx.OperTicket.Tests
                 string[] approved = helper.AddFromTemplate("TP1", "C01").Split('|');
                 Assert.Equal("1", new BaseService<OA_WORKFLOWINSTANCE>().GetOne(o => o.BUSINESS_ID == approved[1]).NODE_ID);
                 Assert.Equal("N|未获取到模板、历史票或源操作票的编号", helper.AddFromTemplate("", "C01"));
+                Assert.Equal("N|未获取到模板、历史票或源操作票的编号", helper.AddFromTemplate("TP9", "C01"));
+                Assert.Equal("N|以下操作步骤未能添加：★检修【QF1】，须先有以下操作步骤：【拉开QS2】\n\n", helper.AddFromTemplate("TP2", "C01"));
             });
         }
 
@@ -356,6 +368,7 @@ namespace BrateRex.Qx.OperTicket.Tests
                 Assert.Equal("隔离点：ISO1已生成操作票:" + ticket.OP_OP_ID + "，自动过滤不在生成！\n", helper.AddOperTicket("TP1", "IC1", "ISO1", "U1", "李四", "2", "RO1", "C01"));
                 Assert.Equal(1, new OP_OP_TK_Service().GetCount(o => true));
                 Assert.StartsWith("隔离点：ISO1生成操作票失败！", helper.AddOperTicket("", "IC1", "ISO1", "U1", "李四", "2", "RO1", "C01"));
+                Assert.Equal("隔离点：ISO1生成操作票失败！详情：以下操作步骤未能添加：★检修【QF1】，须先有以下操作步骤：【拉开QS2】\n\n\n", helper.AddOperTicket("TP2", "IC2", "ISO1", "U1", "李四", "2", "RO1", "C01"));
             });
         }
     }
