@@ -78,8 +78,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             try
             {
                 if (string.IsNullOrEmpty(strBillNo)) return null;
-                // The third argument looks like a row limit of 10, so at most 10 OP_CMD_IS 1
-                // commands are returned for playback.
+                // With no page index the page size of 10 limits nothing: every OP_CMD_IS 1
+                // command is returned for playback.
                 IList<LK_OP_CMD> list = _LK_OP_CMD_Service.GetList(a => a.OP_OP_ID == strBillNo && a.EQ_MA_NO_P != null && a.OP_CMD_IS == 1, null, 10);
                 if (list.Count > 0)
                 {
@@ -612,9 +612,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         if (_VPPElement != null)
                         {
                             _VPPElement.BeginMonitoring();
-                            if (_VPPElement.STATE_ID != int.Parse(_LK_OP_CMD.EQ_FR_ST))
+                            if (int.TryParse(_LK_OP_CMD.EQ_FR_ST, out int intFrST) && _VPPElement.STATE_ID != intFrST)
                             {
-                                _VPPElement.STATE_ID = int.Parse(_LK_OP_CMD.EQ_FR_ST);
+                                _VPPElement.STATE_ID = intFrST;
                             }
                         }
                     }
@@ -885,6 +885,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             string sql = @"select EQ_MA_NO_P Key,count(eq_ma_no_p)||'' Value from OP_OP_TK k
                                 left join LK_OP_CMD d on k.OP_OP_ID=d.OP_OP_ID
                                 where OP_OP_TY=0 and EQ_MA_NO_P is not null ";
+            sql += " AND k.COMPANY_ID = @p0 ";
             if (stAry != null && stAry.Count > 0)
             {
                 // Only entries that parse as integers enter the IN list. If none do, the SQL ends
@@ -895,7 +896,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             sql += "group by EQ_MA_NO_P";
 
             //执行
-            IList<KeyValue> list = _LK_OP_CMD_Service.GetListBySQL<KeyValue>(sql);
+            IList<KeyValue> list = _LK_OP_CMD_Service.GetListBySQL<KeyValue>(sql, companyId);
             foreach (KeyValue kv in list)
             {
                 // Dictionary.Add would throw on a duplicate key. The group by EQ_MA_NO_P ensures
@@ -949,7 +950,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
         {
             int recCount = 1;
             string strOP_ID = CodeID;
-            // GetList is limited to 10 rows, so the value returned caps at 11.
+            // With no page index GetList returns every command; the page size of 10 limits
+            // nothing.
             IList<LK_OP_CMD> _LK_OP_CMD_List = _LK_OP_CMD_Service.GetList(a => a.OP_OP_ID == strOP_ID, null, 10);
             if (_LK_OP_CMD_List.FirstOrDefault() != null)
             {
@@ -1087,8 +1089,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             _LK_OP_CMD_T.OP_CMD_NO = strCMD_NO;
 
             _LK_OP_CMD_Service.Add(_LK_OP_CMD_T);
-            // GetNewOrder counts at most 10 rows, so for tickets with more commands this
-            // comparison differs. Any difference triggers the order update.
+            // GetNewOrder counts the new command too, so it is one past CMD_ORDER; the order
+            // update then keeps the command last and renumbers the ticket 1..n.
             int newOrder = GetNewOrder(CodeID);
             if (_LK_OP_CMD_T.CMD_ORDER != newOrder)
             {

@@ -188,10 +188,10 @@ namespace BrateRex.Qx.ORM.OpenAccess
             foreach (T entity in entities.ToList()) Delete(entity);
         }
 
-        public IList<TRow> GetListBySQL<TRow>(string sql) where TRow : new()
+        public IList<TRow> GetListBySQL<TRow>(string sql, params object[] args) where TRow : new()
         {
             EnsureTable();
-            return Fill<TRow>(OracleDatabase.Query(sql));
+            return Fill<TRow>(OracleDatabase.Query(sql, args));
         }
 
         public int ExecuteNonQuery(string sql)
