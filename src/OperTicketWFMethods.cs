@@ -68,9 +68,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     {
                         string strEQ_NO = _LK_OP_CMD.EQ_MA_NO_P;
                         int intPreSt = 0;
-                        // EQ_TO_ST must be a numeric string. A non-number throws, and the empty
-                        // catch below then ends the whole loop without saving anything more.
-                        int intStToChange = _LK_OP_CMD.EQ_TO_ST == null ? 0 : int.Parse(_LK_OP_CMD.EQ_TO_ST);
+                        // An EQ_TO_ST that is missing or not a number counts as 0, and the
+                        // instruction is skipped below.
+                        int.TryParse(_LK_OP_CMD.EQ_TO_ST, out int intStToChange);
 
                         CM_EQ_MA _CM_EQ_MA = _CM_EQ_MA_Service.GetOne(a => a.EQ_MA_NO_P == strEQ_NO && a.COMPANY_ID == CompanyID);
                         if (_CM_EQ_MA != null)
@@ -2151,6 +2151,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 }
 
                 LU_SA_ZY lu_sc_zy = _lu_sc_zy_list.Where(z => z.LU_CODE == strZY_ID && z.DELETEFLAG == 0 && z.COMPANYID == LoginInfo.CompanyCode).FirstOrDefault();
+                strZyname = string.Empty;
                 if (lu_sc_zy != null)
                 {
                     strZyname = lu_sc_zy.LU_DESC;
@@ -2159,8 +2160,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 {
                     continue;
                 }
-                // The output format is "id|name,id|name". An id with no name found and no name
-                // carried over from an earlier id is skipped and adds no separator.
+                // The output format is "id|name,id|name". An id with no name found is skipped and
+                // adds no separator.
                 if (na == 0)
                 {
                     strZyName = strZY_ID + "|" + strZyname;
