@@ -2499,37 +2499,37 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 for (int t = 0; t < Onedt.Rows.Count; t++)
                 {
                     string strTpCode = Onedt.Rows[t]["操作票流水号"] as string;
-                    string dt1 = "" + Onedt.Rows[t]["操作票类型"];//类型
-                    string dt2 = Onedt.Rows[t]["操作任务名称"] as string;//名称
-                    string dt3 = "" + Onedt.Rows[t]["专业"];//专业
-                    string dt4 = Onedt.Rows[t]["指令顺序"] as string;//顺序
-                    int dtOrd4 = 1;
-                    // When the text is not a number, TryParse sets dtOrd4 to 0, not 1. Its result
+                    string strTpType = "" + Onedt.Rows[t]["操作票类型"];//类型
+                    string strTpName = Onedt.Rows[t]["操作任务名称"] as string;//名称
+                    string strZY = "" + Onedt.Rows[t]["专业"];//专业
+                    string strOrder = Onedt.Rows[t]["指令顺序"] as string;//顺序
+                    int intOrder = 1;
+                    // When the text is not a number, TryParse sets intOrder to 0, not 1. Its result
                     // is used directly as CMD_ORDER, with no renumbering.
-                    int.TryParse(dt4, out dtOrd4);
-                    string dt5 = Onedt.Rows[t]["操作指令描述"] as string;//描述
-                    string dt61 = Onedt.Rows[t]["是否为操作指令"] as string;//技改3.1需求（操作 描述变更）
+                    int.TryParse(strOrder, out intOrder);
+                    string strCmdDe = Onedt.Rows[t]["操作指令描述"] as string;//描述
+                    string strIsCmd = Onedt.Rows[t]["是否为操作指令"] as string;//技改3.1需求（操作 描述变更）
                     // Only the exact text "是" counts as yes. Any other value, including an empty
                     // cell, gives 0.
-                    int dt6 = dt61 == "是" ? 1 : 0;
-                    string dt7 = Onedt.Rows[t]["设备编码"] as string;//编码
-                    string dt8 = Onedt.Rows[t]["操作动作"] as string;//动作
-                    string dt9 = Onedt.Rows[t]["初始状态"] as string;//状态
-                    string dt10 = Onedt.Rows[t]["目标状态"] as string;//状态
-                    string dt11 = Onedt.Rows[t]["备注"] as string;//备注
-                    string dt12 = "" + Onedt.Rows[t]["机组"];//机组
-                    string dt13 = "" + Onedt.Rows[t]["类别"];//类别
-                    string dt14 = Onedt.Rows[t]["是否关键步骤"] as string;//是否关键步骤
-                    int dt15 = dt14 == "是" ? 1 : 0;
-                    string dt16 = "" + Onedt.Rows[t]["编写人"];//编写人
-                    string dt17 = "" + Onedt.Rows[t]["初审人"];//初审人
-                    string dt18 = "" + Onedt.Rows[t]["审核人"];//审核人
-                    string dt19 = "" + Onedt.Rows[t]["批准人"];//批准人
-                    string dt20 = "" + Onedt.Rows[t]["编写时间"];//编写时间
-                    string dt21 = "" + Onedt.Rows[t]["初审时间"];//初审时间
-                    string dt22 = "" + Onedt.Rows[t]["批准时间"];//批准时间
-                    string dt23 = "" + Onedt.Rows[t]["审核时间"];//审核时间
-                    string dt24 = "" + Onedt.Rows[t]["版本号"];//版本号
+                    int intIsCmd = strIsCmd == "是" ? 1 : 0;
+                    string strEqNo = Onedt.Rows[t]["设备编码"] as string;//编码
+                    string strAction = Onedt.Rows[t]["操作动作"] as string;//动作
+                    string strFrSt = Onedt.Rows[t]["初始状态"] as string;//状态
+                    string strToSt = Onedt.Rows[t]["目标状态"] as string;//状态
+                    string strRemark = Onedt.Rows[t]["备注"] as string;//备注
+                    string strJZ = "" + Onedt.Rows[t]["机组"];//机组
+                    string strCategory = "" + Onedt.Rows[t]["类别"];//类别
+                    string strIsKey = Onedt.Rows[t]["是否关键步骤"] as string;//是否关键步骤
+                    int intIsKey = strIsKey == "是" ? 1 : 0;
+                    string strWriters = "" + Onedt.Rows[t]["编写人"];//编写人
+                    string strFirstReviewers = "" + Onedt.Rows[t]["初审人"];//初审人
+                    string strReviewer = "" + Onedt.Rows[t]["审核人"];//审核人
+                    string strApprover = "" + Onedt.Rows[t]["批准人"];//批准人
+                    string strWriteTime = "" + Onedt.Rows[t]["编写时间"];//编写时间
+                    string strFirstReviewTime = "" + Onedt.Rows[t]["初审时间"];//初审时间
+                    string strApproveTime = "" + Onedt.Rows[t]["批准时间"];//批准时间
+                    string strReviewTime = "" + Onedt.Rows[t]["审核时间"];//审核时间
+                    string strVersion = "" + Onedt.Rows[t]["版本号"];//版本号
 
 
 
@@ -2545,117 +2545,117 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         NEW_OP_TP_TK.TP_OP_ID = strTpCode;
                         NEW_OP_TP_TK.TP_OP_ST_ID = 1; //默认第一个步骤
                         NEW_OP_TP_TK.TP_OP_YX_ID = strTpCode;
-                        NEW_OP_TP_TK.TP_OP_NM = dt2;
+                        NEW_OP_TP_TK.TP_OP_NM = strTpName;
                         NEW_OP_TP_TK.TP_RA_ID = LoginInfo.UserId;
                         NEW_OP_TP_TK.TP_RA_DT = nowDt;
                         // Names are matched by substring (Contains), so the first record whose
                         // name contains the cell text is used. An unmatched name gives "".
-                        NEW_OP_TP_TK.TP_TY_ID = GetLU_OP_TYWithName(dt1.Trim(), strCompanyID, ref strMsg);
-                        NEW_OP_TP_TK.TP_OP_ZY = GetZYName(dt3.Trim());
-                        NEW_OP_TP_TK.TP_OP_CG = GetCategory(dt13.Trim(), strCompanyID);
-                        NEW_OP_TP_TK.TP_OP_JZ = GetJZName(dt12.Trim(), strCompanyID);
+                        NEW_OP_TP_TK.TP_TY_ID = GetLU_OP_TYWithName(strTpType.Trim(), strCompanyID, ref strMsg);
+                        NEW_OP_TP_TK.TP_OP_ZY = GetZYName(strZY.Trim());
+                        NEW_OP_TP_TK.TP_OP_CG = GetCategory(strCategory.Trim(), strCompanyID);
+                        NEW_OP_TP_TK.TP_OP_JZ = GetJZName(strJZ.Trim(), strCompanyID);
                         NEW_OP_TP_TK.COMPANY_ID = strCompanyID;
                         NEW_OP_TP_TK.DELETEFLAG = 0;
-                        if (!string.IsNullOrEmpty(dt16))
+                        if (!string.IsNullOrEmpty(strWriters))
                         {
                             // Names are comma-separated. Names with no matching user in the
                             // company are dropped, so the joined code list can be shorter than the
                             // list of names.
-                            List<string> BXNM_list = new List<string>(dt16.Split(','));
+                            List<string> BXNM_list = new List<string>(strWriters.Split(','));
                             var BXNM_ss = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetList(o => BXNM_list.Contains(o.US_NAME) && o.US_COMPANY == strCompanyID).Select(o=>o.US_CODE);
                             NEW_OP_TP_TK.TP_OP_AG_US = string.Join(",", BXNM_ss.ToArray());
 
                         }
-                        if (!string.IsNullOrEmpty(dt17))
+                        if (!string.IsNullOrEmpty(strFirstReviewers))
                         {
-                            List<string> CSNM_list = new List<string>(dt17.Split(','));
+                            List<string> CSNM_list = new List<string>(strFirstReviewers.Split(','));
                             var CSNM_ss = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetList(o => CSNM_list.Contains(o.US_NAME) && o.US_COMPANY == strCompanyID).Select(o => o.US_CODE);
                             NEW_OP_TP_TK.TP_OP_FI_US = string.Join(",", CSNM_ss.ToArray());
                         }
 
-                        if (!string.IsNullOrEmpty(dt18))
+                        if (!string.IsNullOrEmpty(strReviewer))
                         {
-                            var RDNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == dt18 && o.US_COMPANY == strCompanyID);
+                            var RDNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == strReviewer && o.US_COMPANY == strCompanyID);
                             NEW_OP_TP_TK.TP_OP_RD_ID = RDNM != null ?  RDNM.US_CODE: "";
                         }
-                        if (!string.IsNullOrEmpty(dt19))
+                        if (!string.IsNullOrEmpty(strApprover))
                         {
-                            var APNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == dt19 && o.US_COMPANY == strCompanyID);
+                            var APNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == strApprover && o.US_COMPANY == strCompanyID);
                             NEW_OP_TP_TK.TP_OP_AP_ID = APNM != null ? APNM.US_CODE : "";
                         }
-                        if (!string.IsNullOrEmpty(dt20))
+                        if (!string.IsNullOrEmpty(strWriteTime))
                         {
                             // Convert.ToDateTime parses with the current culture and throws on
                             // text it cannot read, which ends the import.
-                            NEW_OP_TP_TK.TP_OP_AG_DT = Convert.ToDateTime(dt20);
+                            NEW_OP_TP_TK.TP_OP_AG_DT = Convert.ToDateTime(strWriteTime);
                         }
-                        if (!string.IsNullOrEmpty(dt21))
+                        if (!string.IsNullOrEmpty(strFirstReviewTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_FI_DT = Convert.ToDateTime(dt21);
+                            NEW_OP_TP_TK.TP_OP_FI_DT = Convert.ToDateTime(strFirstReviewTime);
                         }
-                        if (!string.IsNullOrEmpty(dt22))
+                        if (!string.IsNullOrEmpty(strApproveTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_AP_DT = Convert.ToDateTime(dt22);
+                            NEW_OP_TP_TK.TP_OP_AP_DT = Convert.ToDateTime(strApproveTime);
                         }
-                        if (!string.IsNullOrEmpty(dt23))
+                        if (!string.IsNullOrEmpty(strReviewTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_RD_DT = Convert.ToDateTime(dt23);
+                            NEW_OP_TP_TK.TP_OP_RD_DT = Convert.ToDateTime(strReviewTime);
                         }
-                        NEW_OP_TP_TK.TP_OP_VE_NO = dt24;
+                        NEW_OP_TP_TK.TP_OP_VE_NO = strVersion;
                         _OP_TP_TK_Service.Add(NEW_OP_TP_TK, true);
                         //新增
-                        WFHelper.StartNew("PE_TPOperTicket", strTpCode, true, strCompanyID, LoginInfo.UserId, null, dt2);
+                        WFHelper.StartNew("PE_TPOperTicket", strTpCode, true, strCompanyID, LoginInfo.UserId, null, strTpName);
                     }
                     else
                     {
-                        NEW_OP_TP_TK.TP_OP_NM = dt2;
+                        NEW_OP_TP_TK.TP_OP_NM = strTpName;
                         NEW_OP_TP_TK.TP_RA_ID = LoginInfo.UserId;
                         NEW_OP_TP_TK.TP_RA_DT = nowDt;
-                        NEW_OP_TP_TK.TP_TY_ID = GetLU_OP_TYWithName(dt1.Trim(), strCompanyID, ref strMsg);
-                        NEW_OP_TP_TK.TP_OP_ZY = GetZYName(dt3.Trim());
+                        NEW_OP_TP_TK.TP_TY_ID = GetLU_OP_TYWithName(strTpType.Trim(), strCompanyID, ref strMsg);
+                        NEW_OP_TP_TK.TP_OP_ZY = GetZYName(strZY.Trim());
                         //类别、机组
-                        NEW_OP_TP_TK.TP_OP_CG = GetCategory(dt13.Trim(), strCompanyID);
-                        NEW_OP_TP_TK.TP_OP_JZ = GetJZName(dt12.Trim(), strCompanyID);
-                        if (!string.IsNullOrEmpty(dt16))
+                        NEW_OP_TP_TK.TP_OP_CG = GetCategory(strCategory.Trim(), strCompanyID);
+                        NEW_OP_TP_TK.TP_OP_JZ = GetJZName(strJZ.Trim(), strCompanyID);
+                        if (!string.IsNullOrEmpty(strWriters))
                         {
-                            List<string> BXNM_list = new List<string>(dt16.Split(','));
+                            List<string> BXNM_list = new List<string>(strWriters.Split(','));
                             var BXNM_ss = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetList(o => BXNM_list.Contains(o.US_NAME) && o.US_COMPANY == strCompanyID).Select(o=>o.US_CODE);
                             NEW_OP_TP_TK.TP_OP_AG_US = string.Join(",", BXNM_ss.ToArray());
                         }
-                        if (!string.IsNullOrEmpty(dt17))
+                        if (!string.IsNullOrEmpty(strFirstReviewers))
                         {
-                            List<string> CSNM_list = new List<string>(dt17.Split(','));
+                            List<string> CSNM_list = new List<string>(strFirstReviewers.Split(','));
                             var CSNM_ss = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetList(o => CSNM_list.Contains(o.US_NAME) && o.US_COMPANY == strCompanyID).Select(o => o.US_CODE);
                             NEW_OP_TP_TK.TP_OP_FI_US = string.Join(",", CSNM_ss.ToArray());
                         }
                         //审核和批准
-                        if (!string.IsNullOrEmpty(dt18))
+                        if (!string.IsNullOrEmpty(strReviewer))
                         {
-                            var RDNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == dt18 && o.US_COMPANY == strCompanyID);
+                            var RDNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == strReviewer && o.US_COMPANY == strCompanyID);
                             NEW_OP_TP_TK.TP_OP_RD_ID = RDNM != null ? RDNM.US_CODE : "";
                         }
-                        if (!string.IsNullOrEmpty(dt19))
+                        if (!string.IsNullOrEmpty(strApprover))
                         {
-                            var APNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == dt19 && o.US_COMPANY == strCompanyID);
+                            var APNM = BrateRex.Qx.Extensions.SC<C_USER_Service>.I.GetOne(o => o.US_NAME == strApprover && o.US_COMPANY == strCompanyID);
                             NEW_OP_TP_TK.TP_OP_AP_ID = APNM != null ? APNM.US_CODE : "";
                         }
-                        if (!string.IsNullOrEmpty(dt20))
+                        if (!string.IsNullOrEmpty(strWriteTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_AG_DT = Convert.ToDateTime(dt20);
+                            NEW_OP_TP_TK.TP_OP_AG_DT = Convert.ToDateTime(strWriteTime);
                         }
-                        if (!string.IsNullOrEmpty(dt21))
+                        if (!string.IsNullOrEmpty(strFirstReviewTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_FI_DT = Convert.ToDateTime(dt21);
+                            NEW_OP_TP_TK.TP_OP_FI_DT = Convert.ToDateTime(strFirstReviewTime);
                         }
-                        if (!string.IsNullOrEmpty(dt22))
+                        if (!string.IsNullOrEmpty(strApproveTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_AP_DT = Convert.ToDateTime(dt22);
+                            NEW_OP_TP_TK.TP_OP_AP_DT = Convert.ToDateTime(strApproveTime);
                         }
-                        if (!string.IsNullOrEmpty(dt23))
+                        if (!string.IsNullOrEmpty(strReviewTime))
                         {
-                            NEW_OP_TP_TK.TP_OP_RD_DT = Convert.ToDateTime(dt23);
+                            NEW_OP_TP_TK.TP_OP_RD_DT = Convert.ToDateTime(strReviewTime);
                         }
-                        NEW_OP_TP_TK.TP_OP_VE_NO = dt24;
+                        NEW_OP_TP_TK.TP_OP_VE_NO = strVersion;
                         _OP_TP_TK_Service.Update(NEW_OP_TP_TK, true);
 
 
@@ -2669,18 +2669,18 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     LK_TP_CMD lK_TP_CMD = new LK_TP_CMD();
                     lK_TP_CMD.TP_CMD_ID = CMD_ID;//自动获取
                     lK_TP_CMD.TP_OP_ID = strTpCode;
-                    lK_TP_CMD.CMD_ORDER = dtOrd4;
-                    lK_TP_CMD.TP_CMD_DE = dt5;
-                    lK_TP_CMD.OP_CMD_IS = dt6;
-                    lK_TP_CMD.EQ_MA_NO_P = dt7;
-                    lK_TP_CMD.CMD_VB_ID = GetLU_OP_VBWithName(dt8, strCompanyID, ref strMsg);
+                    lK_TP_CMD.CMD_ORDER = intOrder;
+                    lK_TP_CMD.TP_CMD_DE = strCmdDe;
+                    lK_TP_CMD.OP_CMD_IS = intIsCmd;
+                    lK_TP_CMD.EQ_MA_NO_P = strEqNo;
+                    lK_TP_CMD.CMD_VB_ID = GetLU_OP_VBWithName(strAction, strCompanyID, ref strMsg);
                     // State cells are mapped to state numbers by substring. An unmatched cell
                     // leaves the state as "".
-                    lK_TP_CMD.EQ_FR_ST = GetEQ_STWithName(dt9, strCompanyID, ref strMsg);
-                    lK_TP_CMD.EQ_TO_ST = GetEQ_STWithName(dt10, strCompanyID, ref strMsg);
-                    lK_TP_CMD.TP_CMD_RE = dt11;
+                    lK_TP_CMD.EQ_FR_ST = GetEQ_STWithName(strFrSt, strCompanyID, ref strMsg);
+                    lK_TP_CMD.EQ_TO_ST = GetEQ_STWithName(strToSt, strCompanyID, ref strMsg);
+                    lK_TP_CMD.TP_CMD_RE = strRemark;
                     lK_TP_CMD.COMPANY_ID = strCompanyID;
-                    lK_TP_CMD.TP_CMD_IS_KEY = dt15;
+                    lK_TP_CMD.TP_CMD_IS_KEY = intIsKey;
                     _LK_TP_CMD_Service.Add(lK_TP_CMD,true);
 
 
