@@ -550,7 +550,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             {
                 // The message is built from two resource strings around the ticket id, followed by
                 // the exception text. An empty return means success.
-                return strMsg = (GetGlobalResourceObject("OPHelper.cs", "OPH_ReOp") as string) + strOpID + (GetGlobalResourceObject("OPHelper.cs", "OPH_SeqError") as string) + ex.Message.ToString();
+                return strMsg = (GetGlobalResourceObject("OPHelper.cs", "OPH_ReOp") as string) + strOpID + (GetGlobalResourceObject("OPHelper.cs", "OPH_SeqError") as string) + ex.Message;
             }
             return strMsg;
         }
@@ -578,7 +578,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strMsg = (GetGlobalResourceObject("OPHelper.cs", "OPH_ReOp") as string) + strOpID + (GetGlobalResourceObject("OPHelper.cs", "OPH_SeqError") as string) + ex.Message.ToString();
+                return strMsg = (GetGlobalResourceObject("OPHelper.cs", "OPH_ReOp") as string) + strOpID + (GetGlobalResourceObject("OPHelper.cs", "OPH_SeqError") as string) + ex.Message;
             }
             return strMsg;
 
@@ -705,7 +705,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strMsg = "Error:" + ex.Message.ToString();
+                return strMsg = "Error:" + ex.Message;
             }
             return strMsg;
         }
@@ -773,7 +773,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strMsg = "Error:" + ex.Message.ToString();
+                return strMsg = "Error:" + ex.Message;
             }
             return strMsg;
 
@@ -897,7 +897,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strMsg = "Error:" + ex.Message.ToString();
+                return strMsg = "Error:" + ex.Message;
             }
             return strMsg;
         }
@@ -941,7 +941,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strMsg = ex.Message.ToString();
+                return strMsg = ex.Message;
             }
             return strMsg;
         }
@@ -1317,7 +1317,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return "Error:" + ex.Message.ToString();
+                return "Error:" + ex.Message;
             }
         }
 
@@ -2154,7 +2154,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return "Error:" + ex.Message.ToString();
+                return "Error:" + ex.Message;
             }
         }
 
@@ -2726,7 +2726,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strMsg = ex.Message.ToString();
+                return strMsg = ex.Message;
             }
             return strMsg;
         }
@@ -2780,7 +2780,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                errMsg = errMsg + ex.Message.ToString();
+                errMsg = errMsg + ex.Message;
             }
 
             return strMsg;
@@ -2798,7 +2798,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                errMsg = errMsg + ex.Message.ToString();
+                errMsg = errMsg + ex.Message;
             }
             return strMsg;
         }

@@ -249,7 +249,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             {
                 // Any exception becomes the return message. Rows already written or deleted before
                 // the exception stay as they are.
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -413,7 +413,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -884,7 +884,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -925,7 +925,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -965,7 +965,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1002,7 +1002,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1041,7 +1041,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1080,7 +1080,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1284,7 +1284,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
             return strMessage;
         }
@@ -1329,7 +1329,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1371,7 +1371,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1413,7 +1413,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1546,7 +1546,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
             return strMessage;
         }
@@ -1706,7 +1706,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
             return strMessage;
         }
@@ -1916,7 +1916,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -1962,7 +1962,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2008,7 +2008,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2054,7 +2054,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2099,7 +2099,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2141,7 +2141,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2182,7 +2182,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2221,7 +2221,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = ex.Message.ToString();
+                strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -2263,7 +2263,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 OP_OP_TK_new1.OP_OP_ID = strCode;
                 // New copies always start in state 1 with empty validity dates. Approval fields
                 // are not carried over.
-                OP_OP_TK_new1.OP_ST_ID = int.Parse("1");
+                OP_OP_TK_new1.OP_ST_ID = 1;
                 OP_OP_TK_new1.COMPANY_ID = CompanyID;
                 OP_OP_TK_new1.OP_RA_ID = LoginInfo.UserId;
                 OP_OP_TK_new1.OP_RA_DT = DateTime.Now;
@@ -2464,7 +2464,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         OP_OP_TK OP_OP_TK_new = new OP_OP_TK();
 
                         OP_OP_TK_new.OP_OP_ID = strCode;
-                        OP_OP_TK_new.OP_ST_ID = int.Parse("1");
+                        OP_OP_TK_new.OP_ST_ID = 1;
                         OP_OP_TK_new.COMPANY_ID = strCompanyID;
                         OP_OP_TK_new.OP_RA_ID = LoginInfo.UserId;
                         // The creator is also set as the operator. AddOperTicket may overwrite
@@ -2670,7 +2670,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                strMessage = "N|" + ex.Message.ToString();
+                strMessage = "N|" + ex.Message;
             }
             return strMessage;
         }

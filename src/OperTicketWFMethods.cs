@@ -241,7 +241,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (System.Exception ex)
             {
-                next_node_id = ex.Message.ToString();
+                next_node_id = ex.Message;
                 return next_node_id;
             }
 
@@ -279,7 +279,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (System.Exception ex)
             {
-                next_node_id = ex.Message.ToString();
+                next_node_id = ex.Message;
                 return next_node_id;
             }
 
@@ -315,7 +315,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (System.Exception ex)
             {
-                next_node_id = ex.Message.ToString();
+                next_node_id = ex.Message;
                 return next_node_id;
             }
 
@@ -462,7 +462,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -502,7 +502,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -532,7 +532,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -575,7 +575,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -611,7 +611,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -749,7 +749,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -813,7 +813,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -867,7 +867,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -926,7 +926,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -1035,7 +1035,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -1737,7 +1737,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }
@@ -2269,7 +2269,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return strReturn = ex.Message.ToString();
+                return strReturn = ex.Message;
             }
             return strReturn;
         }

@@ -45,7 +45,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception e)
             {
-                return strRetMsg = e.Message.ToString();
+                return strRetMsg = e.Message;
             }
             return strRetMsg;
         }
@@ -62,7 +62,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception e)
             {
-                return strRetMsg = e.Message.ToString();
+                return strRetMsg = e.Message;
             }
             return strRetMsg;
         }
@@ -164,7 +164,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         OP_OP_TK _NewOP = new OP_OP_TK()
                         {
                             OP_OP_ID = strID,
-                            OP_ST_ID = int.Parse("1"),
+                            OP_ST_ID = 1,
                             OP_FR_XK = _op_op_tk.OP_FR_XK,
                             OP_IC_NO = _op_op_tk.OP_IC_NO,
                             OP_TD_TY = _op_op_tk.OP_TD_TY,
@@ -295,7 +295,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             {
                 // The error message comes back in the same string as the department id, so callers
                 // cannot tell it from data by type.
-                strData = e.Message.ToString();
+                strData = e.Message;
                 return strData;
             }
             return strData;

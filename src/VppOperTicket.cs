@@ -1059,7 +1059,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             }
             catch (Exception ex)
             {
-                return string.Format("增加失败!详细原因:{0}", ex.Message.ToString());
+                return string.Format("增加失败!详细原因:{0}", ex.Message);
             }
         }
 
