@@ -331,11 +331,11 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             List<CM_EQ_MA> lst = new List<CM_EQ_MA>();
             try
             {
-                var lK_OP_TY_EQss = _LK_MA_EL_Service.GetList(a => a.MA_EL_MA_ID == MAP_ID);
-                if (lK_OP_TY_EQss.FirstOrDefault() != null)
+                var lK_MA_ELss = _LK_MA_EL_Service.GetList(a => a.MA_EL_MA_ID == MAP_ID);
+                if (lK_MA_ELss.FirstOrDefault() != null)
                 {
                     List<string> ListEQ_ID = new List<string>();
-                    foreach (var l in lK_OP_TY_EQss)
+                    foreach (var l in lK_MA_ELss)
                     {
                         if (l.MA_EL_EQ_ID != null)
                         {
@@ -377,13 +377,13 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 // This reads the whole ticket in ascending order and then renumbers every step
                 // 1..n. Every row gets written, even rows whose order did not change, so gaps left
                 // by earlier edits are closed too.
-                IList<LK_OP_CMD> List_LK_TP_CMD = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == strOpID).OrderBy(o => o.CMD_ORDER).ToList();
+                IList<LK_OP_CMD> List_LK_OP_CMD = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == strOpID).OrderBy(o => o.CMD_ORDER).ToList();
                 // The moved step's stored CMD_ORDER is used as its list position. That is correct
                 // only when orders are already contiguous, which the renumbering below and
                 // DeleteOrderOnOperTicket keep true.
-                List_LK_TP_CMD = ListAnewOrder(List_LK_TP_CMD, Convert.ToInt32(ss.CMD_ORDER), Convert.ToInt32(strNewOr));
+                List_LK_OP_CMD = ListAnewOrder(List_LK_OP_CMD, Convert.ToInt32(ss.CMD_ORDER), Convert.ToInt32(strNewOr));
                 int cn = 1;
-                foreach (LK_OP_CMD lk in List_LK_TP_CMD)
+                foreach (LK_OP_CMD lk in List_LK_OP_CMD)
                 {
                     lk.CMD_ORDER = cn;
                     cn++;
@@ -411,8 +411,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 // 构造表达式
                 LK_TP_CMD lK_TP_CMD = _LK_TP_CMD_Service.GetOne(a => a.TP_OP_ID == strOpID && a.TP_CMD_ID == strCodeID);
                 //最新获得原操作步骤 并根据顺序从小到大升序排序
-                OrderBy gerneById = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
-                IList<LK_TP_CMD> ListLK_TP_CMD = _LK_TP_CMD_Service.GetList(o => o.TP_OP_ID == strOpID, null, 10, gerneById);
+                OrderBy order = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
+                IList<LK_TP_CMD> ListLK_TP_CMD = _LK_TP_CMD_Service.GetList(o => o.TP_OP_ID == strOpID, null, 10, order);
 
                 // Same move as for tickets. The steps must be read in ascending CMD_ORDER, which
                 // the OrderBy passed to GetList provides.
@@ -452,7 +452,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                 new_OR = 1;
             }
 
-            IList<LK_OP_CMD> List_TP_CMD = new List<LK_OP_CMD>();
+            IList<LK_OP_CMD> List_OP_CMD = new List<LK_OP_CMD>();
 
             // i is the 1-based position in the output list. Each branch picks which input index
             // fills that slot, so no list is ever built with holes.
@@ -460,22 +460,22 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             {
                 if (i == new_OR)
                 {
-                    List_TP_CMD.Add(List_Object_One[(old_OR - 1)]);  //向集合中Add上该位置“喜新厌旧”的新数据   
+                    List_OP_CMD.Add(List_Object_One[(old_OR - 1)]);  //向集合中Add上该位置“喜新厌旧”的新数据   
                 }
                 else if ((new_OR > old_OR) && (new_OR > i) && (i >= old_OR))
                 {
-                    List_TP_CMD.Add(List_Object_One[i]);  //当往后移顺序号时，序号在旧顺序号和新顺序号之间的，向集合中依次Add新数据
+                    List_OP_CMD.Add(List_Object_One[i]);  //当往后移顺序号时，序号在旧顺序号和新顺序号之间的，向集合中依次Add新数据
                 }
                 else if ((new_OR < old_OR) && (new_OR < i) && (i <= old_OR))
                 {
-                    List_TP_CMD.Add(List_Object_One[i - 2]);  //当往前移顺序号时，序号在旧顺序号和新顺序号之间的，向集合中依次Add新数据
+                    List_OP_CMD.Add(List_Object_One[i - 2]);  //当往前移顺序号时，序号在旧顺序号和新顺序号之间的，向集合中依次Add新数据
                 }
                 else
                 {
-                    List_TP_CMD.Add(List_Object_One[i - 1]);  //正常时，向集合中依次Add新数据      
+                    List_OP_CMD.Add(List_Object_One[i - 1]);  //正常时，向集合中依次Add新数据      
                 }
             }
-            return List_TP_CMD;
+            return List_OP_CMD;
 
 
         }
@@ -536,14 +536,14 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             try
             { 
                 //最新获得原操作步骤 并根据顺序从小到大升序排序
-                OrderBy gerneById = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
-                IList<LK_OP_CMD> List_LK_TP_CMD = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == strOpID, null, 10, gerneById);
+                OrderBy order = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
+                IList<LK_OP_CMD> List_LK_OP_CMD = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == strOpID, null, 10, order);
                 int cn = 0;
-                for (; cn < List_LK_TP_CMD.Count; cn++)
+                for (; cn < List_LK_OP_CMD.Count; cn++)
                 {
                     // Positions are 0-based here, so cn+1 turns them into orders starting at 1.
-                    List_LK_TP_CMD[cn].CMD_ORDER = cn + 1;
-                    _LK_OP_CMD_Service.Update(List_LK_TP_CMD[cn], true);
+                    List_LK_OP_CMD[cn].CMD_ORDER = cn + 1;
+                    _LK_OP_CMD_Service.Update(List_LK_OP_CMD[cn], true);
                 }
             }
             catch (Exception ex)
@@ -567,8 +567,8 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             try
             {
                 //最新获得原操作步骤 并根据顺序从小到大升序排序
-                OrderBy gerneById = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
-                IList<LK_TP_CMD> List_LK_TP_CMD = _LK_TP_CMD_Service.GetList(o => o.TP_OP_ID == strOpID, null, 10, gerneById);
+                OrderBy order = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
+                IList<LK_TP_CMD> List_LK_TP_CMD = _LK_TP_CMD_Service.GetList(o => o.TP_OP_ID == strOpID, null, 10, order);
                 int cn = 0;
                 for (; cn < List_LK_TP_CMD.Count; cn++)
                 {
@@ -851,15 +851,15 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
 
                                     foreach (var lK_OP_TP_CHK in lK_OP_TP_CHKss2)
                                     {
-                                        string eQ_TYPE = lK_OP_TP_CHK.EQ_MA_NO_P2;
-                                        string rtU_STATE_NAME = string.Empty;
+                                        string strEQ_ID2 = lK_OP_TP_CHK.EQ_MA_NO_P2;
+                                        string strST_ID2 = string.Empty;
                                         string strST_DE = lK_OP_TP_CHK.ES_OP_DE;
-                                        rtU_STATE_NAME = lK_OP_TP_CHK.STATE_ID2.ToString();
+                                        strST_ID2 = lK_OP_TP_CHK.STATE_ID2.ToString();
 
                                         // A rule is met only when the equipment and the target
                                         // state both match. A step on the same equipment that goes
                                         // to another state does not count.
-                                        var lK_OP_CMD = lK_OP_CMDs.Where(a => a.EQ_MA_NO_P == eQ_TYPE && a.EQ_TO_ST == rtU_STATE_NAME).FirstOrDefault();
+                                        var lK_OP_CMD = lK_OP_CMDs.Where(a => a.EQ_MA_NO_P == strEQ_ID2 && a.EQ_TO_ST == strST_ID2).FirstOrDefault();
 
                                         if (lK_OP_CMD != null)
                                         {
@@ -2287,10 +2287,10 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         }
                     }
                     //将能看到的当前操作票状态放到映射图中。
-                    OrderBy gerneById = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
+                    OrderBy order = OrderBy.FromString("CMD_ORDER"); // 根据 sord 排序
                     // Ordering by CMD_ORDER matters: the last step on each device sets that
                     // device's final displayed state.
-                    List<LK_OP_CMD> ListOP_CMD = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == codeId && o.OP_CMD_IS == 1, null, 10, gerneById).ToList();
+                    List<LK_OP_CMD> ListOP_CMD = _LK_OP_CMD_Service.GetList(o => o.OP_OP_ID == codeId && o.OP_CMD_IS == 1, null, 10, order).ToList();
 
                     if (ListOP_CMD != null && ListOP_CMD.Count > 0)
                     {
