@@ -277,7 +277,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
 
                 string strCompanyID = OP_OP_TK_One.COMPANY_ID;
 
-                string strST_ID = OP_OP_TK_One.OP_ST_ID.ToString();
 
                 string strZY = OP_OP_TK_One.OP_OP_ZY;
                 string strZY_DESC = string.Empty;
@@ -299,8 +298,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         strTM_DESC = LU_US_DE_One.DE_NAME;
                 }
 
-                string strOP_RO_ID = OP_OP_TK_One.OP_RO_ID;
-                string strOP_RO_DesC = OP_OP_TK_One.LU_OP_RO == null ? "" : OP_OP_TK_One.LU_OP_RO.OP_RO_DE;
 
                 OP_TP_TK OP_TP_TK_new = new OP_TP_TK();
                 // The template receives a new key. Everything copied below points to newop_id, not
@@ -1152,7 +1149,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     // template order value.
                     IOrderedEnumerable<LK_TP_CMD> lk_tp_cmd_list = _LK_TP_CMD_Service.GetList(a => a.TP_OP_ID == strTP_OP_ID).OrderBy(o => o.CMD_ORDER);
 
-                    List<LK_OP_CMD> lk_op_cmd_list = new List<LK_OP_CMD>();
 
                     // The ticket's existing steps are kept when the template has no steps. They
                     // are replaced only when the template has at least one.
@@ -1429,8 +1425,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             string strMessage = string.Empty;
             try
             {
-                // This local shadows the s_auto field.
-                var s_auto = new S_AutoCode();
                 if (!string.IsNullOrEmpty(strHI_OP_ID))
                 {
                     OP_HI_TK OP_HI_TK_New = _OP_HI_TK_Service.GetOne(a => a.HI_OP_ID == strHI_OP_ID);
@@ -1450,7 +1444,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     // History steps are replayed in CMD_ORDER.
                     IOrderedEnumerable<LK_HI_CMD> LK_HI_CMD_list = _LK_HI_CMD_Service.GetList(a => a.HI_OP_ID == strHI_OP_ID).OrderBy(o => o.CMD_ORDER);
 
-                    List<LK_OP_CMD> LK_OP_CMD_list = new List<LK_OP_CMD>();
 
                     // Existing steps are replaced only when the history ticket has steps.
                     if (LK_HI_CMD_list.FirstOrDefault() != null)
@@ -1590,7 +1583,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     }
                     IOrderedEnumerable<LK_OP_CMD> LK_OP_CMD_list = _LK_OP_CMD_Service.GetList(a => a.OP_OP_ID == strHI_OP_ID).OrderBy(o => o.CMD_ORDER);
 
-                    List<LK_OP_CMD> LK_OP_CMD_list2 = new List<LK_OP_CMD>();
 
                     if (LK_OP_CMD_list.FirstOrDefault() != null)
                     {
@@ -2315,7 +2307,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     lk_op_cmd1_new.EQ_FR_ST = item.EQ_FR_ST;
                     lk_op_cmd1_new.EQ_TO_ST = item.EQ_TO_ST;
                     lk_op_cmd1_new.OP_CMD_DE = item.OP_CMD_DE;
-                    int ck_op_cmd2_count = _LK_OP_CMD_Service.GetCount(a => a.OP_OP_ID == strCode);
                     lk_op_cmd1_new.CMD_ORDER = item.CMD_ORDER;
                     lk_op_cmd1_new.ISTEMP = item.ISTEMP;
                     lk_op_cmd1_new.OP_OP_DT = DateTime.Now;
@@ -2556,7 +2547,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     #region 命令复制
                     IOrderedEnumerable<LK_TP_CMD> lk_tp_cmd_list = _LK_TP_CMD_Service.GetList(a => a.TP_OP_ID == strTP_OP_ID).OrderBy(o => o.CMD_ORDER);
 
-                    List<LK_OP_CMD> lk_op_cmd_list = new List<LK_OP_CMD>();
 
                     if (lk_tp_cmd_list.FirstOrDefault() != null)
                     {

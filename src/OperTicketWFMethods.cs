@@ -382,7 +382,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
         /// <returns></returns> 
         public string OP_CopyChooseRoute(string EntityID, string ColumnName, string CompanyID, string BusinessID)
         {
-            string strOP_OP_CP = string.Empty;
             string strReturn = "0";//是继续复制还是需要重新选择模式0继续复制1需要选择
             try
             {
@@ -438,7 +437,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     return strReturn = GetGlobalResourceObject("OperTicket.cs", "OT_ProPostEmpty") as string;
 
                 string strPrex = string.Empty;      //开头
-                string strCPrex = string.Empty;     //计数器开头
                 string strNewID = string.Empty;     //获取的新号
 
                 string strTitleName = _op_op_tk_One.OP_OP_NM;
@@ -519,9 +517,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             if (string.IsNullOrEmpty(strBillNo)) return strReturn;
             try
             {
-                string strCompanyID = string.Empty;
-                string strOP_RA_NO_P = string.Empty;
-                string strOP_OP_NM = string.Empty;
 
                 OP_OP_TK _op_op_tk_One = _OP_OP_TK_Service.GetOne(a => a.OP_OP_ID == strBillNo);
                 if (_op_op_tk_One == null)
@@ -1783,7 +1778,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
         public string CreateOperTicketNoByJZType(string BusinessID, string strCompanyID)
         {
             BrateRex.Qx.Sys.BLL.S_AutoCode s_auto = new BrateRex.Qx.Sys.BLL.S_AutoCode();       //自动编码生成器
-            string strResult = string.Empty;
             // The ticket is looked up by id alone, not by company, while the count below is scoped
             // to strCompanyID.
             OP_OP_TK _OP_Model = _OP_OP_TK_Service.GetOne(a => a.OP_OP_ID == BusinessID);
@@ -1836,7 +1830,6 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
             string strResult = string.Empty;
             try
             {
-                string strUserResult = string.Empty;     //返回值内容
                 string strPeCo = string.Empty;
                 IList<C_USER> _C_USER_List = null;   //角色下用户
                 string strRollID = string.Empty;        //角色ID

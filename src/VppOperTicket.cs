@@ -440,9 +440,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
         /// <returns></returns>
         public string GetOperateTitle(string codeId, string companyId)
         {
-            string title = _OPHelper.GetOPTitle();
-
-            return title;
+            return _OPHelper.GetOPTitle();
         }
 
         /// <summary>
@@ -949,10 +947,9 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
         public int GetNewOrder(string CodeID)
         {
             int recCount = 1;
-            string strOP_ID = CodeID;
             // With no page index GetList returns every command; the page size of 10 limits
             // nothing.
-            IList<LK_OP_CMD> _LK_OP_CMD_List = _LK_OP_CMD_Service.GetList(a => a.OP_OP_ID == strOP_ID, null, 10);
+            IList<LK_OP_CMD> _LK_OP_CMD_List = _LK_OP_CMD_Service.GetList(a => a.OP_OP_ID == CodeID, null, 10);
             if (_LK_OP_CMD_List.FirstOrDefault() != null)
             {
                 recCount = _LK_OP_CMD_List.Count() + 1;
@@ -1003,10 +1000,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         return "此操作票已引用典型票，不允许手动增加指令！";
                     }
                 }
-                string OP_ID = CodeID;
                 string OP_CMD_DE = string.Empty;
-                string UP_OR_DOWN = string.Empty;
-                string prop = string.Empty;
 
                 int strOP_CMD_IS = 0;
                 int strOP_CMD_IS_KEY = 0;
@@ -1026,7 +1020,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                     for (int i = 0; i < LK_EQ_STList.Count(); i++)
                     {
                         OP_CMD_DE = LK_EQ_STList[i].OP_CMD;
-                        LK_OP_CMD _LK_OP_CMD = AddCMD(companyId, preStateId, eqId, OP_ID,
+                        LK_OP_CMD _LK_OP_CMD = AddCMD(companyId, preStateId, eqId, CodeID,
                             OP_CMD_DE, strOP_CMD_IS, strOP_CMD_IS_KEY, strIS_DATE, strTY, strCMD_NO, CodeID);
                         _LK_OP_CMD_List.Add(_LK_OP_CMD);
                     }
@@ -1051,7 +1045,7 @@ namespace BrateRex.Qx.OperTicket.HelperInfo
                         return "请填写指令描述!";
                     }
                     OP_CMD_DE = txt;
-                    AddCMD(companyId, preStateId, eqId, OP_ID,
+                    AddCMD(companyId, preStateId, eqId, CodeID,
                         OP_CMD_DE, strOP_CMD_IS, strOP_CMD_IS_KEY, strIS_DATE, strTY, strCMD_NO, CodeID);
                 }
 
