@@ -23,11 +23,11 @@ namespace BrateRex.Qx.ORM.OpenAccess
             return new OrderBy { column = column };
         }
 
-        public static OrderBy FromExpression<T>(Expression<Func<T, object>> key, bool flag)
+        public static OrderBy FromExpression<T>(Expression<Func<T, object>> key, bool descending)
         {
             Expression body = key.Body;
             if (body is UnaryExpression) body = ((UnaryExpression)body).Operand;
-            return new OrderBy { column = ((MemberExpression)body).Member.Name, descending = flag };
+            return new OrderBy { column = ((MemberExpression)body).Member.Name, descending = descending };
         }
 
         internal IEnumerable<T> Sort<T>(IEnumerable<T> rows)
