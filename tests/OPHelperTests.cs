@@ -19,7 +19,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O1_pick_lists_of_the_company()
+        public void pick_lists_of_the_company()
         {
             Site.Run(() =>
             {
@@ -49,7 +49,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O2_pick_lists_that_follow_the_equipment_type()
+        public void pick_lists_that_follow_the_equipment_type()
         {
             Site.Run(() =>
             {
@@ -74,7 +74,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O3_equipment_of_an_operation_type_and_of_a_map()
+        public void equipment_of_an_operation_type_and_of_a_map()
         {
             Site.Run(() =>
             {
@@ -98,7 +98,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O4_move_a_step_of_a_ticket_and_of_a_template()
+        public void move_a_step_of_a_ticket_and_of_a_template()
         {
             Site.Run(() =>
             {
@@ -121,7 +121,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O16_execution_state_label()
+        public void execution_state_label()
         {
             var helper = new OPHelper();
             Assert.Equal("未执行", helper.GetExecutionState("0"));
@@ -132,7 +132,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O5_close_order_gaps()
+        public void close_order_gaps()
         {
             Site.Run(() =>
             {
@@ -158,7 +158,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O7_prerequisite_steps_of_a_step()
+        public void prerequisite_steps_of_a_step()
         {
             Site.Run(() =>
             {
@@ -175,7 +175,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O9_log_an_equipment_status_change()
+        public void log_an_equipment_status_change()
         {
             Site.Run(() =>
             {
@@ -191,7 +191,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O10_simulated_interlock_for_steps_typed_by_hand()
+        public void simulated_interlock_for_steps_typed_by_hand()
         {
             Site.Run(() =>
             {
@@ -226,7 +226,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O12_start_states_against_the_live_equipment()
+        public void start_states_against_the_live_equipment()
         {
             Site.Run(() =>
             {
@@ -247,7 +247,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O15_hazard_names_of_a_step()
+        public void hazard_names_of_a_step()
         {
             Site.Run(() =>
             {
@@ -262,7 +262,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O6_add_a_step_to_a_ticket()
+        public void add_a_step_to_a_ticket()
         {
             Site.Run(() =>
             {
@@ -288,7 +288,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O8_edit_a_step()
+        public void edit_a_step()
         {
             Site.Run(() =>
             {
@@ -318,7 +318,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O13_import_templates_from_three_tables()
+        public void import_templates_from_three_tables()
         {
             Site.Run(() =>
             {
@@ -359,7 +359,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O14_read_a_free_text_step_into_equipment_and_states()
+        public void read_a_free_text_step_into_equipment_and_states()
         {
             Site.Run(() =>
             {
@@ -384,7 +384,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void O11_interlock_and_wording_on_the_diagram()
+        public void interlock_and_wording_on_the_diagram()
         {
             Site.Run(() =>
             {

@@ -17,7 +17,7 @@ namespace BrateRex.Qx.OperTicket.Tests
     public class OperTicketClassTests
     {
         [Fact]
-        public void C11_delete_hazard_library_entries_with_their_children()
+        public void delete_hazard_library_entries_with_their_children()
         {
             Site.Run(() =>
             {
@@ -43,7 +43,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C12_state_description()
+        public void state_description()
         {
             Site.Run(() =>
             {
@@ -58,7 +58,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C1_archive_a_ticket_to_history()
+        public void archive_a_ticket_to_history()
         {
             Site.Run(() =>
             {
@@ -89,7 +89,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C4_overwrite_a_JSA_from_another()
+        public void overwrite_a_JSA_from_another()
         {
             Site.Run(() =>
             {
@@ -125,7 +125,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C6_load_a_history_ticket_into_a_ticket()
+        public void load_a_history_ticket_into_a_ticket()
         {
             Site.Run(() =>
             {
@@ -160,7 +160,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C7_load_another_live_ticket_into_a_ticket()
+        public void load_another_live_ticket_into_a_ticket()
         {
             Site.Run(() =>
             {
@@ -187,7 +187,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C2_turn_a_ticket_into_a_template()
+        public void turn_a_ticket_into_a_template()
         {
             Site.Run(() =>
             {
@@ -217,7 +217,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C3_copy_a_JSA_under_a_new_number()
+        public void copy_a_JSA_under_a_new_number()
         {
             Site.Run(() =>
             {
@@ -248,7 +248,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C5_load_a_template_into_a_ticket()
+        public void load_a_template_into_a_ticket()
         {
             Site.Run(() =>
             {
@@ -277,7 +277,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C8_duplicate_a_ticket_as_a_new_draft()
+        public void duplicate_a_ticket_as_a_new_draft()
         {
             Site.Run(() =>
             {
@@ -322,7 +322,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C9_new_ticket_from_a_template()
+        public void new_ticket_from_a_template()
         {
             Site.Run(() =>
             {
@@ -356,7 +356,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void C10_one_ticket_per_isolation_point_and_intake_number()
+        public void one_ticket_per_isolation_point_and_intake_number()
         {
             Site.Run(() =>
             {

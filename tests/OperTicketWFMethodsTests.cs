@@ -24,7 +24,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W5_refuse_an_incomplete_ticket()
+        public void refuse_an_incomplete_ticket()
         {
             Site.Run(() =>
             {
@@ -57,7 +57,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W6_JSA_checks()
+        public void JSA_checks()
         {
             Site.Run(() =>
             {
@@ -79,7 +79,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W9_who_signs_with_roles_kept_distinct()
+        public void who_signs_with_roles_kept_distinct()
         {
             Site.Run(() =>
             {
@@ -106,7 +106,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W10_stamp_start_and_end()
+        public void stamp_start_and_end()
         {
             Site.Run(() =>
             {
@@ -122,7 +122,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W11_limit_operator_changes()
+        public void limit_operator_changes()
         {
             Site.Run(() =>
             {
@@ -148,7 +148,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W1_equipment_to_its_target_states_when_a_ticket_ends()
+        public void equipment_to_its_target_states_when_a_ticket_ends()
         {
             Site.Run(() =>
             {
@@ -164,7 +164,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W4_running_numbers()
+        public void running_numbers()
         {
             Site.Run(() =>
             {
@@ -209,7 +209,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W8_equipment_and_isolation_checks()
+        public void equipment_and_isolation_checks()
         {
             Site.Run(() =>
             {
@@ -239,7 +239,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W13_linked_permit_book_record()
+        public void linked_permit_book_record()
         {
             Site.Run(() =>
             {
@@ -254,7 +254,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W2_choose_the_next_branch()
+        public void choose_the_next_branch()
         {
             Site.Run(() =>
             {
@@ -278,7 +278,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W3_approvers_for_the_next_node_as_JSON()
+        public void approvers_for_the_next_node_as_JSON()
         {
             Site.Run(() =>
             {
@@ -306,7 +306,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W7_clash_with_other_open_tickets()
+        public void clash_with_other_open_tickets()
         {
             Site.Run(() =>
             {
@@ -330,7 +330,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void W12_shift_log_entries()
+        public void shift_log_entries()
         {
             Site.Run(() =>
             {

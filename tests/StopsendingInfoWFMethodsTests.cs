@@ -11,7 +11,7 @@ namespace BrateRex.Qx.OperTicket.Tests
     public class StopsendingInfoWFMethodsTests
     {
         [Fact]
-        public void S5_department_for_the_next_node()
+        public void department_for_the_next_node()
         {
             Site.Run(() =>
             {
@@ -27,7 +27,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void S3_assign_people()
+        public void assign_people()
         {
             Site.Run(() =>
             {
@@ -44,7 +44,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void S1_gate_checks()
+        public void gate_checks()
         {
             Site.Run(() =>
             {
@@ -65,7 +65,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void S2_approval_time_and_running_number()
+        public void approval_time_and_running_number()
         {
             Site.Run(() =>
             {
@@ -81,7 +81,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void S4_one_stop_sending_ticket_per_step()
+        public void one_stop_sending_ticket_per_step()
         {
             Site.Run(() =>
             {

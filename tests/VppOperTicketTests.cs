@@ -10,11 +10,11 @@ using Xunit;
 
 namespace BrateRex.Qx.OperTicket.Tests
 {
-    /// <summary>The jobs of VppOperTicket, called as the VPP control calls them: through IVPPQuery.</summary>
+    /// <summary>VppOperTicket, called as the VPP control calls it: through IVPPQuery.</summary>
     public class VppOperTicketTests
     {
         [Fact]
-        public void V10_counts_per_equipment_and_ticket_states()
+        public void counts_per_equipment_and_ticket_states()
         {
             Site.Run(() =>
             {
@@ -64,7 +64,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V1_load_or_refresh_the_diagram_and_its_title()
+        public void load_or_refresh_the_diagram_and_its_title()
         {
             Site.Run(() =>
             {
@@ -79,7 +79,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V2_click_equipment_to_generate_and_store_its_steps()
+        public void click_equipment_to_generate_and_store_its_steps()
         {
             Site.Run(() =>
             {
@@ -102,7 +102,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V3_the_step_list()
+        public void the_step_list()
         {
             Site.Run(() =>
             {
@@ -121,7 +121,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V4_undo_a_step()
+        public void undo_a_step()
         {
             Site.Run(() =>
             {
@@ -143,7 +143,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V5_save_the_control_steps()
+        public void save_the_control_steps()
         {
             Site.Run(() =>
             {
@@ -173,7 +173,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V6_replay_a_ticket()
+        public void replay_a_ticket()
         {
             Site.Run(() =>
             {
@@ -198,7 +198,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V7_equipment_to_flash()
+        public void equipment_to_flash()
         {
             Site.Run(() =>
             {
@@ -215,7 +215,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V8_add_or_edit_a_step_by_hand()
+        public void add_or_edit_a_step_by_hand()
         {
             Site.Run(() =>
             {
@@ -249,7 +249,7 @@ namespace BrateRex.Qx.OperTicket.Tests
         }
 
         [Fact]
-        public void V9_reorder_steps()
+        public void reorder_steps()
         {
             Site.Run(() =>
             {
